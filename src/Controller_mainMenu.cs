@@ -311,7 +311,7 @@ public class Controller_mainMenu : MonoBehaviour {
 			
 			if (AppMaster.ParentsGateAfterAction == "Feedback")
 				GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_parentsMenu>().ShowMenu("Feedback");
-		});
+		}, false);
 	}
 	
 	public void ClickSingleTalePromoShield() {

@@ -831,7 +831,7 @@ public class Controller_talePlayer : MonoBehaviour
         }
     }
 
-    private IEnumerator HideControlsAfterSec(int HowMuchSec = 5)
+    private IEnumerator HideControlsAfterSec(float HowMuchSec = 5)
     {
         yield return new WaitForSeconds(HowMuchSec);
         HideTaleControls();

@@ -16,6 +16,7 @@ public class FTUtilites : MonoBehaviour
 	public static float screenW;
 	public static float screenH;
 	public static float screenCoef = 1;
+	public static Vector2 defaultSize = new Vector2(1024, 768);
 	static GameObject MyCamera;
 	static GameObject MyCanvas;
 	

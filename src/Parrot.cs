@@ -546,7 +546,7 @@ public class Parrot : MonoBehaviour {
 
 	public void StopGracefully() {
 		StopAllCoroutines ();
-		AppMaster.Instance.FadeParrotSound ();
+		AppMaster.Instance.FadeParrotSound (false);
 	}
 
 	public void FinishStoppingGracefully() {
