@@ -10,7 +10,7 @@ public class ParentalGateTests
 	[Fact]
 	public void TheShapesInTheShownOrderRunTheCallbackAndAWrongTapStartsOver()
 	{
-		Engine.Reset();
+		Host.ResetStatics();
 		AppMaster.Config = new GameObject("AppMaster").AddComponent<Config>();
 		AppMaster.Instance = AppMaster.Config.gameObject.AddComponent<AppMaster>();
 		SceneLoader loader = new GameObject("SceneLoader").AddComponent<SceneLoader>();

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Android Java bridge (AndroidJavaObject, AndroidJavaClass): there is no
 // device, so every call answers an empty value: default(T), "" for strings and a new empty
-// AndroidJavaObject for objects, so call chains keep going.
+// AndroidJavaObject for objects, so call chains keep going. The display metrics' fields read the
+// stand-in screen (its size, at 160 dpi).
 using System;
 
 namespace UnityEngine {
@@ -26,6 +27,9 @@ namespace UnityEngine {
 		}
 
 		public T Get<T> (string fieldName) {
+			if (fieldName == "widthPixels") return (T)(object)Screen.currentResolution.width;
+			if (fieldName == "heightPixels") return (T)(object)Screen.currentResolution.height;
+			if (fieldName == "densityDpi") return (T)(object)160;
 			return Empty<T>();
 		}
 

@@ -106,7 +106,7 @@ namespace UnityEngine {
 						if (!mb.awoken) { mb.awoken = true; mb.Message("Awake"); }
 						if (mb.enabled && !go.destroyed) mb.Message("OnEnable");
 					} else {
-						if (mb.enabled) mb.Message("OnDisable");
+						if (mb.awoken && mb.enabled) mb.Message("OnDisable");
 						mb.StopAllCoroutines();
 					}
 				}
@@ -121,9 +121,14 @@ namespace UnityEngine {
 		}
 
 		public T AddComponent<T>() where T : Component, new() {
-			T c = new T();
+			return (T)AddComponent(typeof(T));
+		}
+
+		public Component AddComponent(Type type) {
+			Component c = (Component)Activator.CreateInstance(type);
 			c.gameObject = this;
 			components.Add(c);
+			if (Engine.ComponentAdded != null) Engine.ComponentAdded(c);
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null && !Engine.Building && activeInHierarchy) {
 				mb.awoken = true;
@@ -350,12 +355,18 @@ namespace UnityEngine {
 		/// <summary>Scene builders by scene name, registered by the host.</summary>
 		public static Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
 
+		/// <summary>Host only: told of each component added, before its Awake, to apply settings.</summary>
+		public static Action<Component> ComponentAdded;
+
 		/// <summary>Frames stepped so far.</summary>
 		public static int FrameCount;
 
 		internal static IEnumerable<GameObject> SceneObjects() {
 			return Roots.Where(r => !r.isPrefab).ToList().SelectMany(r => r.SelfAndDescendants());
 		}
+
+		/// <summary>Host only: every object of the scene, in hierarchy order.</summary>
+		public static IEnumerable<GameObject> Objects() { return SceneObjects(); }
 
 		internal static IEnumerable<Component> AllComponents() {
 			return SceneObjects().SelectMany(go => go.components).Where(c => !c.destroyed).ToList();
@@ -512,7 +523,7 @@ namespace UnityEngine {
 		internal static void CopyFields(Component from, Component to, Dictionary<Object, Object> map) {
 			for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType) {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) && t.Namespace != "UnityEngine" && t.Namespace != "UnityEngine.UI") continue;
+					if (f.IsNotSerialized || !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
 					if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 					f.SetValue(to, Remap(f.GetValue(from), map));
 				}
@@ -522,6 +533,7 @@ namespace UnityEngine {
 		static object Remap(object value, Dictionary<Object, Object> map) {
 			Object o = value as Object;
 			if (o != null) return map.ContainsKey(o) ? map[o] : o;
+			if (value is Events.UnityEvent) return ((Events.UnityEvent)value).CloneWith(x => Remap(x, map));
 			IList list = value as IList;
 			if (list != null && value.GetType().IsGenericType) {
 				IList copy = (IList)Activator.CreateInstance(value.GetType());

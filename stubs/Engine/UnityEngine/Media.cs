@@ -267,36 +267,48 @@ namespace UnityEngine {
 		}
 	}
 
+	/// <summary>
+	/// A trigger that the controller names plays its clip, sending the clip's messages at their
+	/// times; a controller's "default" entry is the base state, played in a loop between clips.
+	/// </summary>
 	public class Animator : Behaviour, ITicking {
 		public float speed = 1;
 		public RuntimeAnimatorController runtimeAnimatorController;
 		HashSet<string> triggers = new HashSet<string>();
 		List<KeyValuePair<float, string>> events = new List<KeyValuePair<float, string>>();
+		string state;
 		float stateTime;
+		float stateLength;
 
-		/// <summary>A trigger the controller knows starts its clip; others are kept, as Unity keeps an unused trigger.</summary>
+		/// <summary>A trigger the controller does not name is kept, as Unity keeps an unused trigger.</summary>
 		public void SetTrigger(string trigger) {
-			if (runtimeAnimatorController == null || !runtimeAnimatorController.lengths.ContainsKey(trigger)) {
-				triggers.Add(trigger);
-				return;
-			}
+			if (runtimeAnimatorController == null || !runtimeAnimatorController.lengths.ContainsKey(trigger)) triggers.Add(trigger);
+			else Play(trigger);
+		}
+
+		void Play(string trigger) {
 			triggers.Remove(trigger);
+			state = trigger;
 			stateTime = 0;
+			stateLength = runtimeAnimatorController.lengths[trigger];
 			events = runtimeAnimatorController.messages[trigger].ToList();
 		}
 
 		public void ResetTrigger(string trigger) { triggers.Remove(trigger); }
 
-		/// <summary>Host and tests: the triggers set and not used.</summary>
+		/// <summary>Host and tests: a trigger set and not used yet.</summary>
 		public bool HasTrigger(string trigger) { return triggers.Contains(trigger); }
 
 		void ITicking.Tick(float deltaTime) {
-			if (!enabled || events.Count == 0) return;
+			if (!enabled || runtimeAnimatorController == null) return;
+			if (state == null && runtimeAnimatorController.lengths.ContainsKey("default")) Play("default");
+			if (state == null) return;
 			stateTime += deltaTime * speed;
 			foreach (KeyValuePair<float, string> e in events.Where(x => x.Key <= stateTime).ToList()) {
 				events.Remove(e);
 				gameObject.SendMessage(e.Value, null, SendMessageOptions.DontRequireReceiver);
 			}
+			if (events.Count == 0 && stateTime >= stateLength) state = null;
 		}
 	}
 

@@ -56,11 +56,32 @@ namespace UnityEngine.Events {
 
 	public class UnityEvent {
 		readonly List<UnityAction> listeners = new List<UnityAction>();
+		// Calls set up as a scene's inspector would: a method by name on a target, copied with the
+		// object and pointed at the copy's target.
+		List<KeyValuePair<Component, string>> persistent = new List<KeyValuePair<Component, string>>();
+		List<object> arguments = new List<object>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
+
+		/// <summary>Host only: wires a handler by name, as a scene does.</summary>
+		public void AddPersistentListener(Component target, string method, object argument = null) {
+			persistent.Add(new KeyValuePair<Component, string>(target, method));
+			arguments.Add(argument);
+		}
+
+		internal UnityEvent CloneWith(Func<object, object> remap) {
+			UnityEvent copy = (UnityEvent)Activator.CreateInstance(GetType());
+			for (int i = 0; i < persistent.Count; i++) copy.AddPersistentListener((Component)remap(persistent[i].Key), persistent[i].Value, arguments[i]);
+			return copy;
+		}
+
 		/// <summary>Calls each listener in order; one that throws is logged and the others still run.</summary>
 		public void Invoke() {
+			for (int i = 0; i < persistent.Count; i++) {
+				MonoBehaviour target = persistent[i].Key as MonoBehaviour;
+				if (target != null) target.Message(persistent[i].Value, arguments[i]);
+			}
 			foreach (UnityAction call in listeners.ToArray()) {
 				try {
 					call();

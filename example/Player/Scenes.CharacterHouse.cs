@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static void CharacterHouse()
+	{
+		GameObject canvas = Common();
+		Controller<Controller_characterHouse>(canvas);
+		Parrot(canvas);
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static void TalePlayer()
+	{
+		GameObject canvas = Common();
+		Controller<Controller_talePlayer>(canvas);
+	}
+}

@@ -1,0 +1,40 @@
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+	[Fact]
+	public void TheAppInitsFromTheServerLoadsItsBundleAndOpensTheCurtain()
+	{
+		using (Host host = Play.Start())
+		{
+			Assert.Equal(1, host.Asked("action=init"));
+			Assert.Equal(1, host.Asked("_app_2_2048_final.Bundle"));
+			SceneLoader loader = GameObject.Find("SceneLoader").GetComponent<SceneLoader>();
+			Assert.Equal(100, loader.percentLoaded);
+			Assert.False(loader.background.activeSelf);
+			Assert.NotEqual(string.Empty, loader.ProtipsTextContainer.GetComponent<UnityEngine.UI.Text>().text);
+		}
+	}
+
+	[Fact]
+	public void TheSingleTaleLandingSaysTheTitleAndTheTutorialAndPlayOpensTheTale()
+	{
+		string prefs = Play.NewPrefs();
+		using (Host host = Play.Start(prefs))
+		{
+			Assert.Equal(1, host.Asked("singleTale/title_2.png"));
+			Assert.Equal("singleTale", Application.loadedLevelName);
+			Assert.True(GameObject.Find("SingleTalePlay").GetComponent<Animator>().HasTrigger("PopIt"));
+			host.Command("tap SingleTalePlay");
+			host.Run(3);
+			Assert.Equal("talePlayer", Application.loadedLevelName);
+			Assert.Equal(62, AppMaster.Config.tale_to_play);
+		}
+		using (Host host = Play.Start(prefs))
+		{
+			Assert.Equal("singleTale", Application.loadedLevelName);
+			Assert.True(GameObject.Find("SingleTalePlay").GetComponent<Animator>().HasTrigger("PopIt"));
+		}
+	}
+}
