@@ -5,7 +5,7 @@ using UnityEngine;
 /// The prefabs the scripts instantiate, made once per start: placeholder objects carrying their
 /// scripts, outside the scene until they are instantiated.
 /// </summary>
-public static class Prefabs
+public static partial class Prefabs
 {
 	public static GameObject TalesPage, TaleButton, TaleButtonKidoz, TalesBullet, Lipsync, Reporter, IAPAgent, IAPListener, Games;
 	public static List<GameObject> Popups;
@@ -22,14 +22,6 @@ public static class Prefabs
 		IAPAgent = Layout.Prefab<SmartIAPAgent>("SmartIAPAgent").gameObject;
 		IAPListener = Layout.Prefab<SmartIAPListener>("SmartIAPListener").gameObject;
 		Games = Layout.Prefab<GamesController>("GamesWrapper").gameObject;
-		Popups = new List<GameObject> {
-			Layout.Prefab<ErrorPopup>("ErrorPopup").gameObject,
-			Layout.Prefab<SubscriptionPopup>("SubscriptionPopup").gameObject,
-			Layout.Prefab<Rating>("RatingPopup").gameObject,
-			Layout.Prefab<Notifications>("NotificationsPopup").gameObject,
-			Layout.Prefab<MainMenuRating>("MainMenuRatingPopup").gameObject,
-			Layout.Prefab<ComingSoonPopupBehaviour>("ComingSoonPopup").gameObject,
-			Layout.Prefab<ParentGate>("ParentsGate").gameObject,
-		};
+		Popups = MakePopups();
 	}
 }

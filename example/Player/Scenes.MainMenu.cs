@@ -5,7 +5,8 @@ public static partial class Scenes
 	static void MainMenu()
 	{
 		GameObject canvas = Common();
-		Controller<Controller_mainMenu>(canvas);
+		Controller_mainMenu controller = Controller<Controller_mainMenu>(canvas);
+		ParentsArea(canvas, controller.gameObject);
 		Parrot(canvas);
 	}
 }
