@@ -32,6 +32,7 @@ public class Host : IDisposable
 	public void Start(float seconds = 12)
 	{
 		ResetStatics();
+		UnityEngine.Random.InitState(1);
 		Debug.Logged += Write;
 		PlayerPrefs.FilePath = prefsFile;
 		Caching.Folder = prefsFile + ".cache";

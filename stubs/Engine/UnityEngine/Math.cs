@@ -130,7 +130,8 @@ namespace UnityEngine {
 	}
 
 	public static class Random {
-		static readonly System.Random rng = new System.Random();
+		static System.Random rng = new System.Random();
+		public static void InitState(int seed) { rng = new System.Random(seed); }
 		/// <summary>min inclusive, max exclusive; returns min when max <= min.</summary>
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
 		/// <summary>Both ends inclusive.</summary>

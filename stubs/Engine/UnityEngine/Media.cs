@@ -184,8 +184,8 @@ namespace UnityEngine {
 			}
 			else {
 				task = Fetch();
-				lock (pending) pending.Add(this);
 			}
+			lock (pending) pending.Add(this);
 		}
 
 		async Task Fetch() {
@@ -206,7 +206,10 @@ namespace UnityEngine {
 			}
 		}
 
-		/// <summary>Lets requests that are on their way arrive before the next frame, in real time.</summary>
+		/// <summary>
+		/// Lets the requests made in the last frame arrive, in real time, before the next frame: a
+		/// request is done from the frame after it was made, whenever its answer came.
+		/// </summary>
 		internal static void WaitForPending() {
 			WWW[] waiting;
 			lock (pending) {
@@ -214,9 +217,14 @@ namespace UnityEngine {
 				pending.Clear();
 			}
 			if (waiting.Length > 0) Task.WaitAll(waiting.Select(w => w.task).ToArray(), TimeSpan.FromSeconds(15));
+			foreach (WWW w in waiting) {
+				if (w.task.IsCompleted) w.arrived = true;
+				else lock (pending) pending.Add(w);
+			}
 		}
 
-		public override bool isDone { get { return task.IsCompleted; } }
+		bool arrived;
+		public override bool isDone { get { return arrived; } }
 		public override float progress { get { return isDone ? 1 : 0; } }
 		public string error { get { return isDone ? failure : null; } }
 		public byte[] bytes { get { return data ?? new byte[0]; } }
