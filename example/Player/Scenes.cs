@@ -33,6 +33,8 @@ public static partial class Scenes
 		master.IAPListener = Prefabs.IAPListener;
 		Layout.Fill(master);
 
+		Layout.Make("NativeGCMListener").AddComponent<NativeGCMListener>();
+		Layout.Make("NativeNotificationListener").AddComponent<NativeNotificationListener>();
 		Layout.Make("Camera").AddComponent<Camera>();
 		GameObject sceneCanvas = Layout.Make("SceneCanvas", null, "SceneCanvas");
 		sceneCanvas.AddComponent<GraphicRaycaster>();
