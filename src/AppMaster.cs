@@ -384,13 +384,6 @@ public class AppMaster : MonoBehaviour {
 	}
 
 	public void ClosePopup(Action callback = null, bool FromPopupShield = false) {
-		// A stored close callback runs only when the caller passes none. It is cleared so it runs
-		// once.
-		if (callback == null && PopupCloseCallback != null) {
-			callback = PopupCloseCallback;
-			PopupCloseCallback = null;
-		}
-
 		GameObject PopupShield = GameObject.Find("SceneLoader").GetComponent<SceneLoader>().PopupShield;
 		GameObject UsedPopup = null;
 		// Only the first child of the shield is closed.
@@ -413,6 +406,12 @@ public class AppMaster : MonoBehaviour {
 		// The subscription popup stays open while a purchase is in progress.
 		if (PopupName == "SubscriptionPopup" && PurchaseOngoing) {
 			return;
+		}
+		// A stored close callback runs only when the caller passes none. It is cleared so it runs
+		// once.
+		if (callback == null && PopupCloseCallback != null) {
+			callback = PopupCloseCallback;
+			PopupCloseCallback = null;
 		}
 
 		SetCurtainCanvasActive(false);
