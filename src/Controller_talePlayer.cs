@@ -179,6 +179,144 @@ public class Controller_talePlayer : MonoBehaviour
         }
     }
 
+    private void Update()
+    {
+        if (StartedUpdatingCamera) {
+            FTUtilites.setupCamera(false);
+        }
+
+        if (state == "loading") {
+            // The bar follows both downloads, e.g. half of the first pack and none of the sound
+            // give 25%. With no progress for SecondsNotLoadingBeforeNoInternetPopup seconds the
+            // no-internet popup is shown.
+            float Progress = ((firstBundleLoaded ? 1 : WWWProgress) + (soundLoaded ? 1 : SoundWWWProgress)) / 2f;
+            if (Progress != CurProgress) {
+                CurProgress = Progress;
+                LastTimeProgressChecked = FTUtilites.unixTimestamp();
+                loader.updateLoadingBar(Progress * 100);
+            } else if (FTUtilites.unixTimestamp() - LastTimeProgressChecked >= SecondsNotLoadingBeforeNoInternetPopup) {
+                LastTimeProgressChecked = FTUtilites.unixTimestamp();
+                AppMaster.Instance.ShowNoInternetPopup("tale");
+            }
+
+            if (soundLoaded && firstBundleLoaded) {
+                state = "loaded";
+                forceRender = true;
+                talePlayerCanvas.SetActive(true);
+                loader.openCurtain();
+            }
+        }
+
+        if (state != "play" && state != "pause" && !forceRender) return;
+
+        float Duration = taleData["meta_data"]["duration"].AsFloat;
+        if (state == "play") {
+            curTaleTime = (float)(DateTime.Now.ToUniversalTime() - startTime).TotalSeconds;
+
+            if (!BackgroundMusicIsOff) {
+                BackgroundMusicIsOff = true;
+                AppMaster.Instance.FadeOutAndStop();
+            }
+        }
+
+        // JumpSlides has moved the slider, so the tale and its sound seek to it.
+        if (ForceResume) {
+            ForceResume = false;
+            forceRender = true;
+            curTaleTime = slider.GetComponent<Slider>().value * Duration;
+            startTime = DateTime.Now.ToUniversalTime().AddSeconds(-curTaleTime);
+            AppMaster.TaleSound.GetComponent<AudioSource>().time = curTaleTime;
+        }
+
+        if (state == "play" || forceRender || WaitingForSecondaryBundle) {
+            forceRender = false;
+            slider.GetComponent<Slider>().value = curTaleTime / Duration;
+
+            // The current slide is the last one whose start is at or before curTaleTime.
+            int CurSlide = 0;
+            foreach (JSONNode ThisSlide in taleData["tale_data"].Childs) {
+                if (ThisSlide["start"].AsFloat > curTaleTime && CurSlide > 0) break;
+                CurSlide++;
+            }
+            JSONNode Slide = taleData["tale_data"][CurSlide - 1];
+            string SlideName = ((string)Slide["background"]).Split('.')[0];
+            // With 4 slides per pack, slide 5 is in pack 2.
+            int PackId = Mathf.FloorToInt((CurSlide - 1) / (float)AppMaster.Config.TaleBundlesSlidesPerBundle) + 1;
+
+            if (!PlayingTheSingleTale && !AssetBundles.ContainsKey(PackId)) {
+                if (!WaitingForSecondaryBundle || WaitingForBundleId != PackId) {
+                    PauseIfUnpaused();
+                    WaitingForSecondaryBundle = true;
+                    PushBundleIdForward(PackId);
+                }
+            } else {
+                if (WaitingForSecondaryBundle) {
+                    WaitingForSecondaryBundle = false;
+                    SetPreloaderActive(false);
+                    UnpauseIfPaused();
+                }
+
+                // The slide is made when it is not in the container, also when the delayed removal
+                // of an earlier jump has taken it away.
+                if (findTaleAnimation(taleObjectsContainer, SlideName) == null) {
+                    if (!PlayingTheSingleTale) {
+                        theBundle = AssetBundles[PackId].bundle;
+                    }
+                    Texture2D SlideTexture = GetTexture(SlideName);
+                    GameObject NewSlide = Instantiate(thePrefab) as GameObject;
+                    NewSlide.name = SlideName;
+                    NewSlide.transform.SetParent(taleObjectsContainer.transform, false);
+                    NewSlide.GetComponent<Image>().sprite = Sprite.Create(SlideTexture, new Rect(0, 0, SlideTexture.width, SlideTexture.height), new Vector2(0.5f, 0.5f));
+
+                    // A jumped-to slide slides in from the side of the swipe over the previous
+                    // one, which is removed when it is covered.
+                    if (SwipeToNextSlide || SwipeToPrevSlide) {
+                        var dict = new Dictionary<string, GOTransform>();
+                        dict.Add("move", new GOTransform(new Vector3(SwipeToNextSlide ? 2048 : -2048, 0), Vector3.zero));
+                        FTUtilites.ChangeGOPosition(NewSlide, dict, 0.5f);
+                        StartCoroutine(DeactivateAllTaleObjectsLaterBut(SlideName, 0.5f));
+                        SwipeToNextSlide = false;
+                        SwipeToPrevSlide = false;
+                    } else {
+                        deactivateAllTaleObjectsBut(SlideName);
+                    }
+                }
+                CurText = Slide["text"];
+            }
+        }
+
+        TaleTextWrapper.SetActive(subsAreOn && CurText != null);
+        TaleText.GetComponent<Text>().text = CurText;
+
+        if (state != "play") return;
+
+        // Each tenth reached is reported once. At nine tenths the tale counts as played.
+        int Checkpoint = Mathf.FloorToInt(curTaleTime / Duration * 10);
+        if (Checkpoints.ContainsKey(Checkpoint) && !(bool)Checkpoints[Checkpoint]) {
+            Checkpoints[Checkpoint] = true;
+            Hashtable data = new Hashtable();
+            data["id"] = AppMaster.Config.tale_to_play;
+            data["progress"] = Checkpoint * 10;
+            AppMaster.FTAjax.Get(null, data, "tale");
+
+            if (Checkpoint == 9) {
+                AppMaster.Config.TimesTalesPlayedTo90Percent++;
+                AppMaster.Config.LastTaleFinishedAt = FTUtilites.unixTimestamp();
+                FTUtilites.setCookie("LastTaleFinishedAt", AppMaster.Config.LastTaleFinishedAt);
+            }
+        }
+
+        // The answer to the last report ends the tale, or dl does when offline.
+        if (curTaleTime >= Duration) {
+            state = "finished";
+            Hashtable data = new Hashtable();
+            data["id"] = AppMaster.Config.tale_to_play;
+            data["progress"] = 100;
+            AppMaster.FTAjax.Get(TaleFinished, data, "tale");
+            dl();
+        }
+    }
+
     public void backButtonPressed()
     {
         if (AppMaster.Config.is_single_tale)
@@ -478,7 +616,7 @@ public class Controller_talePlayer : MonoBehaviour
             firstBundleLoaded = true;
             // The bundle itself stays in AssetBundles for later unloading, and only the download
             // entry for this URL is disposed.
-            AppMaster.FTBundle.Dispose(FirstBundleUrl);
+            AppMaster.FTBundle.Dispose(FirstBundleUrl, false);
         };
 
         downloadInProgress = true;
@@ -579,7 +717,7 @@ public class Controller_talePlayer : MonoBehaviour
 
         BundleDownloadOrder = BundleDownloadOrderTemp;
         
-        AppMaster.FTBundle.Dispose(SecondaryBundleUrl);
+        AppMaster.FTBundle.Dispose(SecondaryBundleUrl, false);
 
         // Each finished pack starts the next one, so the later packs download one at a time in
         // queue order.
@@ -839,6 +977,8 @@ public class Controller_talePlayer : MonoBehaviour
 
     public void OnCurtainOpen()
     {
+        Roll();
+        DownloadRestOfTheBundles();
     }
 
     public void SetSceneTexts()
