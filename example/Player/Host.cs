@@ -18,6 +18,9 @@ public class Host : IDisposable
 	public GameServer Server;
 	public List<string> Log = new List<string>();
 
+	/// <summary>Frames keep pace with the clock, as on a device (the tale's clock is real time).</summary>
+	public bool RealTime;
+
 	readonly string prefsFile;
 	readonly bool print;
 	static List<KeyValuePair<FieldInfo, object>> initialStatics;
@@ -64,7 +67,12 @@ public class Host : IDisposable
 
 	public void Run(float seconds)
 	{
-		for (float t = 0; t < seconds - Frame / 2; t += Frame) Engine.Step(Frame);
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		for (float t = Frame; t < seconds + Frame / 2; t += Frame)
+		{
+			Engine.Step(Frame);
+			if (RealTime && t * 1000 > clock.ElapsedMilliseconds) System.Threading.Thread.Sleep((int)(t * 1000 - clock.ElapsedMilliseconds));
+		}
 	}
 
 	/// <summary>Carries out one typed command; false once the user quits.</summary>
