@@ -21,7 +21,7 @@ public static partial class Prefabs
 		Reporter = Layout.Prefab("Reporter");
 		IAPAgent = Layout.Prefab<SmartIAPAgent>("SmartIAPAgent").gameObject;
 		IAPListener = Layout.Prefab<SmartIAPListener>("SmartIAPListener").gameObject;
-		Games = Layout.Prefab<GamesController>("GamesWrapper").gameObject;
+		Games = MakeGames();
 		Popups = MakePopups();
 	}
 }

@@ -90,7 +90,8 @@ public static partial class Scenes
 		Controller_singleTale controller = Layout.Make("Script Controller", null, "ScriptController").AddComponent<Controller_singleTale>();
 		controller.GamesPrefab = Prefabs.Games;
 		controller.MainMenuCanvas = canvas;
-		controller.SingleTaleControls = Layout.Make("SingleTaleControls", canvas, null, false);
+		// Active: on a return to the landing, Init finds it by name for the games wrapper before Start shows it.
+		controller.SingleTaleControls = Layout.Make("SingleTaleControls", canvas);
 		foreach (string name in new[] { "SingleTalePlay", "SingleTaleGamePuzzle", "SingleTaleGameMix", "SingleTaleTitle" })
 		{
 			typeof(Controller_singleTale).GetField(name).SetValue(controller, Layout.Make(name, controller.SingleTaleControls));

@@ -6,7 +6,8 @@
 // its body being the lines up to the next line starting with '@'. Types: TextAsset (body = text),
 // AudioClip LENGTH, Texture2D W H and Sprite W H (blank), AnimatorController (body lines
 // "TRIGGER LENGTH MESSAGE@TIME ...": the messages are sent to the animator's object after TIME
-// seconds). Resources.Load(path) reads Resources.Root/path.txt.
+// seconds; a state named "entry" plays once when the animator first runs, one named "default"
+// whenever no other state plays). Resources.Load(path) reads Resources.Root/path.txt.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -277,6 +278,7 @@ namespace UnityEngine {
 		HashSet<string> triggers = new HashSet<string>();
 		List<KeyValuePair<float, string>> events = new List<KeyValuePair<float, string>>();
 		string state;
+		bool entered;
 		float stateTime;
 		float stateLength;
 
@@ -301,6 +303,10 @@ namespace UnityEngine {
 
 		void ITicking.Tick(float deltaTime) {
 			if (!enabled || runtimeAnimatorController == null) return;
+			if (!entered) {
+				entered = true;
+				if (state == null && runtimeAnimatorController.lengths.ContainsKey("entry")) Play("entry");
+			}
 			if (state == null && runtimeAnimatorController.lengths.ContainsKey("default")) Play("default");
 			if (state == null) return;
 			stateTime += deltaTime * speed;
