@@ -170,6 +170,7 @@ public class CharacterHouseTests
 		using (Host host = Start("[1," + string.Join(",", Enumerable.Range(4, 18)) + "]", true))
 		{
 			EnterAfterTale(host);
+			host.Run(9);
 			Assert.Null(Play.Find("map_crown"));
 			Assert.NotNull(Play.Find("map_lamp"));
 			Assert.NotNull(Play.Find("map_drum"));
