@@ -216,7 +216,8 @@ namespace UnityEngine {
 			if (waiting.Length > 0) Task.WaitAll(waiting.Select(w => w.task).ToArray(), TimeSpan.FromSeconds(15));
 		}
 
-		public override bool isDone { get { return task.IsCompleted; } }
+		/// <summary>An answer from the network is seen at the start of a frame, never within the frame that asked.</summary>
+		public override bool isDone { get { lock (pending) return task.IsCompleted && !pending.Contains(this); } }
 		public override float progress { get { return isDone ? 1 : 0; } }
 		public string error { get { return isDone ? failure : null; } }
 		public byte[] bytes { get { return data ?? new byte[0]; } }
