@@ -606,7 +606,8 @@ namespace UnityEngine {
 	}
 
 	public class RectTransform : Transform {
-		public Vector2 anchoredPosition;
+		/// <summary>The pivot's place against its anchors: with the anchors on the parent's pivot (the default), localPosition's x and y.</summary>
+		public Vector2 anchoredPosition { get { return new Vector2(localPosition.x, localPosition.y); } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
 		public Vector2 sizeDelta = new Vector2(100, 100);
 		public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax = new Vector2(0.5f, 0.5f);

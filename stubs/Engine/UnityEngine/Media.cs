@@ -161,12 +161,14 @@ namespace UnityEngine {
 		byte[] data;
 		string failure;
 		string cacheFile;
+		int frame;
 		public string url;
 
 		public WWW(string url) : this(url, null) { }
 
 		WWW(string url, string cacheFile) {
 			this.url = url;
+			frame = Engine.FrameCount;
 			this.cacheFile = cacheFile;
 			if (cacheFile != null && File.Exists(cacheFile)) {
 				data = File.ReadAllBytes(cacheFile);
@@ -216,7 +218,8 @@ namespace UnityEngine {
 			if (waiting.Length > 0) Task.WaitAll(waiting.Select(w => w.task).ToArray(), TimeSpan.FromSeconds(15));
 		}
 
-		public override bool isDone { get { return task.IsCompleted; } }
+		/// <summary>As in Unity, not before the next frame, even when the answer is at hand (a cached bundle).</summary>
+		public override bool isDone { get { return task.IsCompleted && Engine.FrameCount > frame; } }
 		public override float progress { get { return isDone ? 1 : 0; } }
 		public string error { get { return isDone ? failure : null; } }
 		public byte[] bytes { get { return data ?? new byte[0]; } }
