@@ -53,6 +53,8 @@ public static partial class Scenes
 		loader.percentBar.GetComponent<RectTransform>().sizeDelta = new Vector2(0, 44);
 		loader.protipsContainer = Layout.Make("protipsContainer", loader.gameObject);
 		Layout.Make("ProtipText", loader.protipsContainer);
+		loader.ProtipsTextContainer = Layout.Make("ProtipsTextContainer", loader.protipsContainer);
+		loader.ProtipsLogoContainer = Layout.Make("ProtipsLogoContainer", loader.protipsContainer);
 		loader.PopupShield = Layout.Make("PopupShield", loader.gameObject, null, false);
 		Layout.Wire(loader.PopupShield, loader, "ClosePopup");
 		loader.GateShield = Layout.Make("GateShield", loader.gameObject, null, false);
