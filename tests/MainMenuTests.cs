@@ -132,6 +132,19 @@ public class MainMenuTests
 			host.Command("wait 5");
 			Assert.Equal("mainMenu", Application.loadedLevelName);
 			Assert.Equal(1, Application.QuitCount);
+
+			// In the tale player the first back shows the controls, the second leaves.
+			host.Command("tap TaleButton(Clone)");
+			host.Command("tap TaleButton(Clone)");
+			host.Command("wait 12");
+			Controller_talePlayer player = GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_talePlayer>();
+			Assert.False(player.TaleControlsVisible);
+			host.Command("back");
+			Assert.True(player.TaleControlsVisible);
+			Assert.Equal("talePlayer", Application.loadedLevelName);
+			host.Command("back");
+			host.Command("wait 3");
+			Assert.Equal("mainMenu", Application.loadedLevelName);
 		}
 	}
 
