@@ -69,7 +69,6 @@ namespace UnityEngine {
 		internal bool isPrefab;
 		bool active = true;
 		public string tag = "Untagged";
-		public int layer;
 
 		public GameObject() : this("New Game Object") { }
 
@@ -185,7 +184,6 @@ namespace UnityEngine {
 			GameObject copy = new GameObject(name);
 			Engine.Roots.Remove(copy);
 			copy.tag = tag;
-			copy.layer = layer;
 			copy.active = active;
 			map[this] = copy;
 			copy.components.Clear();
@@ -319,12 +317,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public void StopCoroutine(Coroutine routine) {
-			if (routine == null) return;
-			routine.done = true;
-			coroutines.Remove(routine);
-		}
-
 		public void StopAllCoroutines() {
 			foreach (Coroutine c in coroutines) c.done = true;
 			coroutines.Clear();
@@ -332,10 +324,6 @@ namespace UnityEngine {
 
 		public void Invoke(string methodName, float time) {
 			Engine.Schedule(time, this, () => Message(methodName));
-		}
-
-		public void CancelInvoke(string methodName) {
-			Engine.Timers.RemoveAll(t => t.owner == this);
 		}
 	}
 
@@ -566,11 +554,9 @@ namespace UnityEngine {
 		public Transform parent { get { return parentTransform; } set { SetParent(value); } }
 		public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
 		public int childCount { get { return children.Count; } }
-		public Vector3 position { get { return localPosition; } set { localPosition = value; } }
 
 		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
-		public int GetSiblingIndex() { return Siblings().IndexOf(this); }
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(Siblings().Count - 1); }
 
@@ -645,6 +631,5 @@ namespace UnityEngine {
 	public static class Time {
 		public static float time;
 		public static float deltaTime;
-		public static float timeSinceLevelLoad { get { return time; } }
 	}
 }

@@ -228,7 +228,6 @@ namespace UnityEngine {
 		public override bool isDone { get { return arrived; } }
 		public override float progress { get { return isDone ? 1 : 0; } }
 		public string error { get { return isDone ? failure : null; } }
-		public byte[] bytes { get { return data ?? new byte[0]; } }
 		public string text { get { return data == null ? string.Empty : Encoding.UTF8.GetString(data); } }
 		public AssetBundle assetBundle { get { return failure == null && data != null ? AssetBundle.Parse(text) : null; } }
 
@@ -250,8 +249,6 @@ namespace UnityEngine {
 		public AudioClip clip;
 		public float volume = 1;
 		public float time;
-		public bool loop;
-		public bool mute;
 		public bool isPlaying;
 
 		public void Play() {
@@ -270,9 +267,7 @@ namespace UnityEngine {
 		void ITicking.Tick(float deltaTime) {
 			if (!isPlaying || clip == null || !enabled) return;
 			time += deltaTime;
-			if (time < clip.length) return;
-			if (loop && clip.length > 0) time %= clip.length;
-			else Stop();
+			if (time >= clip.length) Stop();
 		}
 	}
 

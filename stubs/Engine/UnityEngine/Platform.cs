@@ -39,7 +39,6 @@ namespace UnityEngine {
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 		public static int targetFrameRate;
 		public static string loadedLevelName = string.Empty;
-		public static string persistentDataPath = Path.GetTempPath();
 
 		/// <summary>Addresses opened and quit requests, recorded for the host.</summary>
 		public static List<string> OpenedURLs = new List<string>();
@@ -117,8 +116,6 @@ namespace UnityEngine {
 		public static void Reload() { values = null; }
 
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 		public static void SetInt(string key, int value) { Values[key] = value.ToString(); }
 		public static void SetFloat(string key, float value) { Values[key] = value.ToString("R", System.Globalization.CultureInfo.InvariantCulture); }
 		public static void SetString(string key, string value) { Values[key] = value; }
