@@ -75,6 +75,13 @@ public class ComingSoonPopupBehaviour : MonoBehaviour {
 		if (isOn == curry) {
 			return;
 		}
+		
+		int receive = isOn ? 1 : 0;
+		var iosparams = new System.Collections.Hashtable();
+		iosparams["receive_notifications"] = receive;
+		AppMaster.FTAjax.Get(delegate(SimpleJSON.JSONNode data) {
+			AppMaster.Config.receive_notifications = receive;
+		}, iosparams, "set_user_receive_notifications", false, null, string.Empty);
 	}
 	
 	public void CompleteInit(SimpleJSON.JSONNode data) {

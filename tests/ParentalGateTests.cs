@@ -28,11 +28,15 @@ public class ParentalGateTests
 		int calls = 0;
 		parentalGate.ShowGate(() => calls++, false);
 
-		Tap(parentalGate, Order(parentalGate)[1]);
+		string wrong = Order(parentalGate)[1];
+		Image shape = ((GameObject)typeof(ParentalGate).GetField(char.ToUpper(wrong[0]) + wrong.Substring(1)).GetValue(parentalGate)).GetComponent<Image>();
+		Tap(parentalGate, wrong);
 		Assert.True(parentalGate.TryAgainContainer.activeSelf);
+		Assert.Equal(new Color(1f, 6 / 255f, 6 / 255f), shape.color);
 		Assert.False(parentalGate.Triangle.GetComponent<Button>().interactable);
 		Step(1.1f);
 		Assert.True(parentalGate.Triangle.GetComponent<Button>().interactable);
+		Assert.Equal(Color.white, shape.color);
 
 		foreach (string figure in Order(parentalGate)) Tap(parentalGate, figure);
 		Assert.Equal(0, calls);

@@ -23,7 +23,7 @@ public static partial class Prefabs
 		LanguageButton language = Layout.Prefab<LanguageButton>("LanguageButton");
 		Layout.Wire(language.gameObject, language, "ClickMe");
 		LanguageButton = language.gameObject;
-		Lipsync = Layout.Prefab<Lipsync>("Lipsync").gameObject;
+		Lipsync = MakeLipsync();
 		Reporter = Layout.Prefab("Reporter");
 		IAPAgent = Layout.Prefab<SmartIAPAgent>("SmartIAPAgent").gameObject;
 		IAPListener = Layout.Prefab<SmartIAPListener>("SmartIAPListener").gameObject;

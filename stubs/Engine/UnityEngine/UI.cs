@@ -128,7 +128,13 @@ namespace UnityEngine.UI {
 	}
 
 	public class InputField : Selectable {
-		public string text = "";
+		[SerializeField] string m_Text = "";
+		/// <summary>The Text that shows the field's text: it follows every change, as in Unity.</summary>
+		public Text textComponent;
+		public string text {
+			get { return m_Text; }
+			set { m_Text = value; if (textComponent != null) textComponent.text = value; }
+		}
 	}
 
 	public class Slider : Selectable {
