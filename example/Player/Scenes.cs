@@ -58,8 +58,10 @@ public static partial class Scenes
 		loader.PopupShield = Layout.Make("PopupShield", loader.gameObject, null, false);
 		Layout.Wire(loader.PopupShield, loader, "ClosePopup");
 		loader.GateShield = Layout.Make("GateShield", loader.gameObject, null, false);
-		ParentalGate gate = Layout.Add<ParentalGate>("GatePopup", loader.gameObject, null, false);
-		loader.GatePopup = gate.gameObject;
+		ParentalGate gate = Layout.Make("GatePopup", loader.gameObject, null, false).AddComponent<ParentalGate>();
+		gate.TryAgainContainer = Layout.Make("TryAgainContainer", gate.gameObject);
+		gate.TryAgain = Layout.Make("TryAgain", gate.TryAgainContainer);
+		loader.GatePopup = Layout.Fill(gate).gameObject;
 		Layout.Wire(gate.Triangle, gate, "ClickTriangle");
 		Layout.Wire(gate.Circle, gate, "ClickCircle");
 		Layout.Wire(gate.Square, gate, "ClickSquare");
