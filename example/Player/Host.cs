@@ -21,6 +21,9 @@ public class Host : IDisposable
 	/// <summary>Frames keep pace with the clock, as on a device (the tale's clock is real time).</summary>
 	public bool RealTime;
 
+	/// <summary>The app starts with no internet reachability.</summary>
+	public bool Offline;
+
 	readonly string prefsFile;
 	readonly bool print;
 	static List<KeyValuePair<FieldInfo, object>> initialStatics;
@@ -35,17 +38,30 @@ public class Host : IDisposable
 	public void Start(float seconds = 12)
 	{
 		ResetStatics();
+		if (Offline) Application.internetReachability = NetworkReachability.NotReachable;
 		UnityEngine.Random.InitState(1);
 		Debug.Logged += Write;
 		PlayerPrefs.FilePath = prefsFile;
 		Caching.Folder = prefsFile + ".cache";
 		Resources.Root = FindFolder("src/Resources");
-		Server = new GameServer();
-		Server.Start();
+		Server = StartServer(prefsFile + ".port");
 		Engine.ComponentAdded = Settings;
 		Scenes.Register();
 		Engine.LoadScene("singleTale");
 		Run(seconds);
+	}
+
+	/// <summary>
+	/// The server stand-in keeps its port from one start to the next with the same prefs, as the
+	/// game's server keeps its address (saved answers and cached bundles name it); a free one if taken.
+	/// </summary>
+	static GameServer StartServer(string portFile)
+	{
+		GameServer server = new GameServer();
+		try { server.Start(File.Exists(portFile) ? int.Parse(File.ReadAllText(portFile)) : 0); }
+		catch (Exception) { server.Start(); }
+		File.WriteAllText(portFile, server.Port.ToString());
+		return server;
 	}
 
 	/// <summary>The settings: Config's addresses point at the server stand-in.</summary>
@@ -119,7 +135,7 @@ public class Host : IDisposable
 	/// <summary>A notification of that type arrives, and a second later the user clicks it.</summary>
 	public void Push(string type)
 	{
-		Dictionary<string, string> data = new Dictionary<string, string> { { "notification_type", type } };
+		Dictionary<string, string> data = new Dictionary<string, string> { { "extra", "{\"notification_type\": \"" + type + "\"}" } };
 		NativeGCMAgent.DeliverNotification(data);
 		Run(1);
 		NativeNotificationAgent.ClickNotification(data);

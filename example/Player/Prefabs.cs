@@ -31,7 +31,7 @@ public static partial class Prefabs
 		Popups = MakePopups();
 	}
 
-	/// <summary>A tale button: its title text, the thumbnail image TaleImage, a "new" label, and the VIP timer.</summary>
+	/// <summary>A tale button: its title text, the thumbnail image TaleImage, a "new" label, the VIP timer and the hidden wifi mark.</summary>
 	static GameObject MakeTaleButton()
 	{
 		TaleButtonBehaviour button = Layout.Prefab<TaleButtonBehaviour>("TaleButton");
@@ -39,6 +39,7 @@ public static partial class Prefabs
 		Layout.Make("TaleImage", button.gameObject);
 		Layout.Make("TaleLabelNew", button.gameObject, "TaleLabelNew");
 		Layout.Fill(button.Timer.AddComponent<VipTimer>());
+		button.Wifi.SetActive(false);
 		Layout.Wire(button.gameObject, button, "ClickButton");
 		return button.gameObject;
 	}

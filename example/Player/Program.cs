@@ -9,7 +9,7 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		string prefs = args.Length > 0 ? args[0] : System.IO.Path.Combine(Environment.CurrentDirectory, "player-prefs.json");
-		using (Host host = new Host(prefs, true) { RealTime = true })
+		using (Host host = new Host(prefs, true) { RealTime = true, Offline = args.Length > 1 && args[1] == "offline" })
 		{
 			host.Start();
 			Console.WriteLine("> commands: tap NAME | type NAME TEXT | back | wait SECONDS | net off|on | push TYPE | screen | quit");

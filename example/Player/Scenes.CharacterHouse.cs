@@ -14,9 +14,7 @@ public static partial class Scenes
 		house.GamesPrefab = Prefabs.Games;
 		house.GamesBoard = Layout.Make("GamesBoard", canvas);
 		house.MiniGamesButton = Layout.Make("MiniGamesButton", house.GamesBoard);
-		WifiButtonBehaviour wifi = Layout.Add<WifiButtonBehaviour>("WifiButton", canvas);
-		house.WifiButton = wifi.gameObject;
-		Layout.Wire(house.WifiButton, wifi, "Click");
+		house.WifiButton = Wifi(Layout.Make("WifiButton", canvas).AddComponent<WifiButtonBehaviour>());
 		Layout.Wire(house.ReplayButton = Layout.Make("ReplayButton", canvas), house, "ReplayTale");
 		Layout.Wire(house.BackButton = Layout.Make("BackButton", canvas), house, "BackToMainMenu", false);
 

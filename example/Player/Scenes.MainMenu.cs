@@ -43,7 +43,7 @@ public static partial class Scenes
 		controller.AvailableOnWrapper.SetActive(false);
 		controller.SingleTalePromoShield.SetActive(false);
 		controller.PlusOnePositioner.AddComponent<LayoutElement>();
-		Layout.Wire(controller.WifiButton, Layout.Fill(controller.WifiButton.AddComponent<WifiButtonBehaviour>()), "Click");
+		Wifi(controller.WifiButton.AddComponent<WifiButtonBehaviour>());
 
 		controller.LanguageMenu.name = "LanguageWrapper";
 		LanguageMenu languages = Layout.Fill(controller.LanguageMenu.AddComponent<LanguageMenu>());
@@ -55,5 +55,15 @@ public static partial class Scenes
 		ParentsArea(canvas, controller.gameObject);
 		Parrot(canvas);
 		controller.ParrotWrappers = new[] { GameObject.Find("ParrotLayerBottom"), GameObject.Find("ParrotLayerTop") };
+	}
+
+	/// <summary>The wifi button, hidden until offline, with its tooltip (and the tooltip's text) hidden.</summary>
+	static GameObject Wifi(WifiButtonBehaviour wifi)
+	{
+		Layout.Wire(Layout.Fill(wifi).gameObject, wifi, "Click");
+		wifi.TooltipText.transform.SetParent(wifi.Tooltip.transform);
+		wifi.Tooltip.SetActive(false);
+		wifi.gameObject.SetActive(false);
+		return wifi.gameObject;
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for the game's server and CDN: a plain loopback HTTP server with a small data set.
 //
-// It binds 127.0.0.1 on a free port and answers what the scripts ask for:
+// It binds 127.0.0.1 on a free (or a given) port and answers what the scripts ask for:
 // - `?action=NAME&...` (FTAjax.Get): init (data/init.json), tale (data/tale_ID.json by the id option;
 //   with a progress option a plain ok; an id without a file answers 404), get_next_tale
 //   (data/next_tale.json), get_latest_tales (the carousel_data of init.json), get_parents_menu_feedback
@@ -81,9 +81,10 @@ public class GameServer
 		return Fill(Read(file), new NameValueCollection());
 	}
 
-	public void Start()
+	/// <summary>Binds the given port, or a free one (0).</summary>
+	public void Start(int port = 0)
 	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		TcpListener probe = new TcpListener(IPAddress.Loopback, port);
 		probe.Start();
 		Port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
