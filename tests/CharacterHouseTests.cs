@@ -4,6 +4,7 @@ using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Play;
 
 /// <summary>Jobs 5 and 6: the character house (next-tale data, items, treasure map, big TV) and the mini games.</summary>
 public class CharacterHouseTests
@@ -11,9 +12,7 @@ public class CharacterHouseTests
 	/// <summary>Starts on the main menu (the single tale was played), init answering these owned items.</summary>
 	static Host Start(string myItems = "[]", bool houseShown = false)
 	{
-		string prefs = Play.NewPrefs();
-		File.WriteAllText(prefs, "{\"singleTaleOver\":\"1\"" + (houseShown ? ",\"progress_house_showed\":\"1\"" : string.Empty) + "}");
-		Host host = Play.Start(prefs, 0);
+		Host host = Play.Start(houseShown ? Play.MenuPrefs(null, "progress_house_showed", "1") : Play.MenuPrefs(), 0);
 		host.Server.SetAnswer("init", host.Server.ReadData("init.json").Replace("\"my_items\": \"[]\"", "\"my_items\": \"" + myItems + "\""));
 		host.Run(12);
 		return host;
@@ -44,12 +43,6 @@ public class CharacterHouseTests
 		return Script().GetComponent<Controller_characterHouse>();
 	}
 
-	/// <summary>The parrot's current line.</summary>
-	static string Said()
-	{
-		return AppMaster.MainSound.GetComponent<AudioSource>().clip.name;
-	}
-
 	[Fact]
 	public void TheHouseExplainsItselfShowsItsItemsAndTvThenAfterATaleItsMapUnlocksThePickedItem()
 	{
@@ -66,13 +59,13 @@ public class CharacterHouseTests
 			// A first visit: the parrot explains the house, and taps on items wait.
 			Assert.True(house.ParrotIsExplainingStuff);
 			host.Command("tap lamp");
-			Assert.NotEqual("tapOnLockedItem_1", Said());
+			Assert.NotEqual("tapOnLockedItem_1", Said);
 			host.Run(8);
 			host.Command("tap lamp");
-			Assert.Equal("tapOnLockedItem_1", Said());
+			Assert.Equal("tapOnLockedItem_1", Said);
 			host.Command("tap crown");
 			Assert.True(Play.Find("crown").GetComponent<Animator>().HasTrigger("Expand"));
-			Assert.Equal("item_tap_1", Said());
+			Assert.Equal("item_tap_1", Said);
 
 			host.Command("tap NextTaleTV");
 			Assert.Equal(new[] { 63, 64, 65, 62, 66, 67 }, Play.Find("BigTvTalesPage").GetComponentsInChildren<TaleButtonBehaviour>().Select(b => b.taleId));
@@ -88,7 +81,7 @@ public class CharacterHouseTests
 			house = EnterAfterTale(host);
 			Assert.Single(host.Server.Requests, r => r.Contains("action=get_next_tale") && r.EndsWith("&id=63"));
 			Assert.NotNull(Play.Find("MapWrapper"));
-			Assert.Equal("treasuremap1_1", Said());
+			Assert.Equal("treasuremap1_1", Said);
 			host.Run(9);
 			Assert.Equal(1, FTUtilites.getCookieInt("TreasureMapShown"));
 			host.Command("tap map_lamp");
@@ -115,11 +108,11 @@ public class CharacterHouseTests
 			host.Command("tap MiniGamesButton");
 			GamesController games = Play.Find("GamesWrapper").GetComponent<GamesController>();
 			Assert.True(games.GamesBoard.activeSelf);
-			Assert.Equal("gamePopup_1", Said());
+			Assert.Equal("gamePopup_1", Said);
 
 			host.Command("tap PuzzleButton");
 			Assert.True(games.PuzzleButton.GetComponent<Animator>().HasTrigger("Expand"));
-			Assert.Equal("puzzleTitle_1", Said());
+			Assert.Equal("puzzleTitle_1", Said);
 			Assert.Null(Play.Find("PuzzleContainer"));
 			host.Command("tap PuzzleButton");
 			Assert.Same(games.PopupContainer.transform, Play.Find("PuzzleContainer").transform.parent);
@@ -185,7 +178,7 @@ public class CharacterHouseTests
 			// With 20 items no map is offered, no item is picked: the parrot says its fallback line.
 			EnterAfterTale(host);
 			Assert.Null(Play.Find("MapWrapper"));
-			Assert.Equal("afterTale6_1", Said());
+			Assert.Equal("afterTale6_1", Said);
 			Assert.Equal(1, host.Asked("action=unlock_item"));
 			Assert.Equal(20, AppMaster.Config.MyItems.Count);
 		}

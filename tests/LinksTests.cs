@@ -3,20 +3,21 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 public class LinksTests
 {
 	[Fact]
 	public void SocialStorePlusOneKidozAndCustomFeedbackLinksReachTheirAddresses()
 	{
-		using (Host host = Play.Start(ParentsTests.MenuPrefs(), 0))
+		using (Host host = Play.Start(MenuPrefs(), 0))
 		{
 			// No feedback button and no carousel: the custom feedback button shows.
 			string init = host.Server.ReadData("init.json").Replace("\"show_feedback_button\": true", "\"show_feedback_button\": false");
 			host.Server.SetAnswer("init", Regex.Replace(init, "\"carousel_data\": \\[[\\s\\S]*?\n\t\\]", "\"carousel_data\": []"));
 			host.Run(12);
 			Config config = AppMaster.Config;
-			Assert.Equal("Tell us more", ParentsTests.Text("FeedbackButtonText"));
+			Assert.Equal("Tell us more", Text("FeedbackButtonText"));
 			host.Command("tap FeedbackButton");
 			Assert.Equal("http://www.storytime.example/survey", Application.OpenedURLs.Last());
 			Assert.Null(Play.Find("ParentsMenu"));
@@ -41,7 +42,7 @@ public class LinksTests
 			Assert.Equal(new[] { config.SocialLinkFb, config.SocialLinkTw, config.SocialLinkGp, config.SocialLinkYt, config.AppLinkReview, config.AppLinkMain }, Application.OpenedURLs.Skip(1));
 
 			// The plus-one button on Android: added with the menu, reinitialised when the app comes back.
-			Assert.Equal("Like us", ParentsTests.Text("PlusOneText"));
+			Assert.Equal("Like us", Text("PlusOneText"));
 			Assert.Contains("[AndroidJava] com.evnefen.unity.plugin.plusone.PlusOneHandler.createPlusOneButton", host.Log);
 			AppMaster.Instance.OnApplicationPause(false);
 			Assert.Contains("[AndroidJava] com.evnefen.unity.plugin.plusone.PlusOneHandler.reinitializePlusOneButton", host.Log);

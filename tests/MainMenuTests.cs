@@ -6,20 +6,10 @@ using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Play;
 
 public class MainMenuTests
 {
-	/// <summary>Prefs of a user past the single tale (the game's own singleTaleOver cookie), with more cookies.</summary>
-	static string MenuPrefs(string prefs = null, params string[] cookies)
-	{
-		prefs = prefs ?? Play.NewPrefs();
-		Dictionary<string, string> values = File.Exists(prefs) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(prefs)) : new Dictionary<string, string>();
-		values["singleTaleOver"] = "1";
-		for (int i = 0; i < cookies.Length; i += 2) values[cookies[i]] = cookies[i + 1];
-		File.WriteAllText(prefs, System.Text.Json.JsonSerializer.Serialize(values));
-		return prefs;
-	}
-
 	static Transform List { get { return GameObject.FindGameObjectWithTag("TalesList").transform; } }
 
 	static List<TaleButtonBehaviour> Tales(Transform page)
@@ -28,10 +18,6 @@ public class MainMenuTests
 	}
 
 	static int[] Ids(Transform page) { return Tales(page).Select(b => b.taleId).ToArray(); }
-
-	static TaleButtonBehaviour Tale(int id) { return UnityEngine.Object.FindObjectsOfType(typeof(TaleButtonBehaviour)).Cast<TaleButtonBehaviour>().First(b => b.taleId == id); }
-
-	static string Said { get { return AppMaster.MainSound.GetComponent<AudioSource>().clip.name; } }
 
 	[Fact]
 	public void TheMenuListsPagesOfTalesScrollsPreviewsAndPlaysATaleAndLocksTalesByVipType()

@@ -7,19 +7,10 @@ using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Play;
 
 public class OfflineAndPushTests
 {
-	/// <summary>Prefs of a user past the single tale (the game's own singleTaleOver cookie).</summary>
-	static string MenuPrefs()
-	{
-		string prefs = Play.NewPrefs();
-		File.WriteAllText(prefs, "{\"singleTaleOver\": \"1\"}");
-		return prefs;
-	}
-
-	static TaleButtonBehaviour Tale(int id) { return UnityEngine.Object.FindObjectsOfType(typeof(TaleButtonBehaviour)).Cast<TaleButtonBehaviour>().First(b => b.taleId == id); }
-
 	static WifiButtonBehaviour Wifi { get { return GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_mainMenu>().WifiButton.GetComponent<WifiButtonBehaviour>(); } }
 
 	static void TapTale(Host host, int id)

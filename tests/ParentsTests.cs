@@ -4,21 +4,10 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Play;
 
 public class ParentsTests
 {
-	/// <summary>Prefs of a user past the single tale: the start reaches the main menu.</summary>
-	internal static string MenuPrefs()
-	{
-		string prefs = Play.NewPrefs();
-		File.WriteAllText(prefs, "{\"singleTaleOver\":\"1\"}");
-		return prefs;
-	}
-
-	internal static string Text(string name) { return Play.Find(name).GetComponent<Text>().text; }
-
-	static string Said { get { return AppMaster.MainSound.GetComponent<AudioSource>().clip.name; } }
-
 	static string[] Children(string parent, string child)
 	{
 		return Play.Find(parent).transform.Cast<Transform>().Select(t => t.Find(child).GetComponent<Text>().text).ToArray();

@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Play;
 
 public class PopupTests
 {
@@ -102,10 +103,5 @@ public class PopupTests
 		AppMaster.LevelToLoad = "characterHouse";
 		GameObject.Find("SceneLoader").GetComponent<SceneLoader>().closeCurtain(null);
 		host.Run(seconds);
-	}
-
-	static string Text(string name)
-	{
-		return Play.Find(name).GetComponent<Text>().text;
 	}
 }

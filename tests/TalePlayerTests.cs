@@ -8,6 +8,7 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Play;
 
 public class TalePlayerTests
 {
@@ -145,11 +146,6 @@ public class TalePlayerTests
 		return GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_talePlayer>();
 	}
 
-	static string Text(string name)
-	{
-		GameObject go = Play.Find(name);
-		return go == null ? null : go.GetComponent<Text>().text;
-	}
 
 	/// <summary>Taps a swipe button several times, a few frames apart, so little of the tale's time passes.</summary>
 	static void Jump(Host host, string button, int times)
