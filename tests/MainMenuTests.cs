@@ -96,9 +96,9 @@ public class MainMenuTests
 
 			host.Command("back");
 			host.Command("wait 2");
-			host.Command("back");
+			Assert.True(host.Command("back"));
 			Assert.Equal(0, Application.QuitCount);
-			host.Command("back");
+			Assert.False(host.Command("back"));
 			Assert.Equal(1, Application.QuitCount);
 
 			host.Command("net off");

@@ -187,11 +187,9 @@ public class ParentsTests
 	[Fact]
 	public void TheLipsyncToolComposesASequenceSaysItStoresTheInstanceAndSavesOrCopiesIt()
 	{
-		using (Host host = Play.Start(MenuPrefs(), 0))
+		using (Host host = new Host(MenuPrefs()) { WebPage = "player.html?lipsync=1" })
 		{
-			Application.isWebPlayer = true;
-			Application.srcValue = "player.html?lipsync=1";
-			host.Run(15);
+			host.Start(15);
 			Assert.Same(GameObject.FindGameObjectWithTag("SceneCanvas").transform, Play.Find("Lipsync").transform.parent);
 			Assert.Equal("2", Text("LipsyncInstance"));
 			host.Command("tap ah");
@@ -215,11 +213,11 @@ public class ParentsTests
 			host.Command("tap ChangeInstance");
 			Assert.Equal(3, PlayerPrefs.GetInt("LipsyncInstance"));
 			host.Command("tap CopyToClipboard");
+			Assert.Equal("\"ah\",\"mbp\"", TextEditor.LastCopied);
+			Application.platform = RuntimePlatform.Android;
+			host.Command("tap CopyToClipboard");
 			Assert.Equal(1, host.Asked("action=lipsync_save"));
 			Assert.Equal(1, host.Asked("crown"));
-			Application.platform = RuntimePlatform.WindowsWebPlayer;
-			host.Command("tap CopyToClipboard");
-			Assert.Equal("\"ah\",\"mbp\"", TextEditor.LastCopied);
 		}
 	}
 }

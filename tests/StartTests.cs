@@ -37,4 +37,17 @@ public class StartTests
 			Assert.True(GameObject.Find("SingleTalePlay").GetComponent<Animator>().HasTrigger("PopIt"));
 		}
 	}
+
+	[Fact]
+	public void TheStartTapsATaleByItsTitleAndShowsTheButtonsAndTheParrotsLine()
+	{
+		using (Host host = Play.Start(Play.MenuPrefs()))
+		{
+			host.Command("tap Milo and the Cloud");
+			Assert.EndsWith("HouseButton, Parrot\nparrot: tale_title_64", host.Screen());
+			host.Command("tap Milo and the Cloud");
+			host.Run(3);
+			Assert.Equal("ErrorPopup", AppMaster.CurrentlyOpenPopupName);
+		}
+	}
 }

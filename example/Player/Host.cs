@@ -24,6 +24,9 @@ public class Host : IDisposable
 	/// <summary>The app starts with no internet reachability.</summary>
 	public bool Offline;
 
+	/// <summary>The app runs as its web build, on the page of this address (Application.srcValue).</summary>
+	public string WebPage;
+
 	readonly string prefsFile;
 	readonly bool print;
 	static List<KeyValuePair<FieldInfo, object>> initialStatics;
@@ -39,6 +42,12 @@ public class Host : IDisposable
 	{
 		ResetStatics();
 		if (Offline) Application.internetReachability = NetworkReachability.NotReachable;
+		if (WebPage != null)
+		{
+			Application.isWebPlayer = true;
+			Application.platform = RuntimePlatform.WindowsWebPlayer;
+			Application.srcValue = WebPage;
+		}
 		UnityEngine.Random.InitState(1);
 		Debug.Logged += Write;
 		PlayerPrefs.FilePath = prefsFile;
@@ -91,7 +100,7 @@ public class Host : IDisposable
 		}
 	}
 
-	/// <summary>Carries out one typed command; false once the user quits.</summary>
+	/// <summary>Carries out one typed command; false once the user or the game quits.</summary>
 	public bool Command(string line)
 	{
 		string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
@@ -100,23 +109,24 @@ public class Host : IDisposable
 		switch (words[0])
 		{
 			case "quit": return false;
-			case "tap": Tap(argument); break;
+			case "tap": Tap(line.Trim().Substring(words[0].Length).Trim()); break;
 			case "type": Type(argument, words.Length > 2 ? words[2] : string.Empty); break;
 			case "back": Input.PressKey(KeyCode.Escape); break;
-			case "wait": Run(float.Parse(argument, AppMaster.CI)); return true;
+			case "wait": Run(float.Parse(argument, AppMaster.CI)); return Application.QuitCount == 0;
 			case "net": Application.internetReachability = argument == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork; break;
 			case "push": Push(argument); break;
 			case "screen": Console.WriteLine(Screen()); return true;
 			default: Console.WriteLine("> unknown command: " + words[0]); return true;
 		}
 		Run(1);
-		return true;
+		return Application.QuitCount == 0;
 	}
 
-	/// <summary>Taps the button of the active object of that name.</summary>
+	/// <summary>Taps the button of the active object of that name, else the button that shows that text.</summary>
 	public void Tap(string name)
 	{
-		Button button = Active().Where(go => go.name == name).Select(go => go.GetComponent<Button>()).FirstOrDefault(b => b != null);
+		Button button = Active().Where(go => go.name == name).Select(go => go.GetComponent<Button>()).FirstOrDefault(b => b != null)
+			?? Buttons().FirstOrDefault(b => b.GetComponentInChildren<Text>() != null && b.GetComponentInChildren<Text>().text == name);
 		if (button == null)
 		{
 			Write("> no button " + name);
@@ -141,12 +151,21 @@ public class Host : IDisposable
 		NativeNotificationAgent.ClickNotification(data);
 	}
 
-	/// <summary>The active texts of the current scene and popup.</summary>
+	/// <summary>The active texts of the current scene and popup, the buttons that can be tapped and the parrot's last line.</summary>
 	public string Screen()
 	{
 		IEnumerable<string> texts = Active().Select(go => go.GetComponent<Text>())
 			.Where(t => t != null && t.enabled && !string.IsNullOrEmpty(t.text)).Select(t => t.name + ": " + t.text);
-		return "[" + Application.loadedLevelName + (AppMaster.CurrentlyOpenPopupName != string.Empty ? " | popup " + AppMaster.CurrentlyOpenPopupName : string.Empty) + "]\n" + string.Join("\n", texts);
+		AudioSource parrot = AppMaster.MainSound != null ? AppMaster.MainSound.GetComponent<AudioSource>() : null;
+		return "[" + Application.loadedLevelName + (AppMaster.CurrentlyOpenPopupName != string.Empty ? " | popup " + AppMaster.CurrentlyOpenPopupName : string.Empty) + "]\n" + string.Join("\n", texts)
+			+ "\nbuttons: " + string.Join(", ", Buttons().Select(b => b.name).Distinct())
+			+ (parrot != null && parrot.clip != null ? "\nparrot: " + parrot.clip.name : string.Empty);
+	}
+
+	/// <summary>The active buttons that do something when tapped.</summary>
+	static IEnumerable<Button> Buttons()
+	{
+		return Active().Select(go => go.GetComponent<Button>()).Where(b => b != null && b.interactable && b.onClick.ListenerCount > 0);
 	}
 
 	public static IEnumerable<GameObject> Active()

@@ -64,6 +64,9 @@ namespace UnityEngine.Events {
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
 
+		/// <summary>Host only: the calls wired, at run time or as a scene does.</summary>
+		public int ListenerCount { get { return listeners.Count + persistent.Count; } }
+
 		/// <summary>Host only: wires a handler by name, as a scene does.</summary>
 		public void AddPersistentListener(Component target, string method, object argument = null) {
 			persistent.Add(new KeyValuePair<Component, string>(target, method));
