@@ -126,7 +126,7 @@ public class Host : IDisposable
 	public void Tap(string name)
 	{
 		Button button = Active().Where(go => go.name == name).Select(go => go.GetComponent<Button>()).FirstOrDefault(b => b != null)
-			?? Buttons().FirstOrDefault(b => b.GetComponentInChildren<Text>() != null && b.GetComponentInChildren<Text>().text == name);
+			?? Buttons().FirstOrDefault(b => b.GetComponentInChildren<Text>() is Text shown && shown.text == name);
 		if (button == null)
 		{
 			Write("> no button " + name);
