@@ -450,6 +450,11 @@ public class Controller_mainMenu : MonoBehaviour {
 		}
 	}
 
+	void OnDestroy() {
+		KidozSDK.Kidoz.viewOpened -= KidozViewOpened;
+		KidozSDK.Kidoz.viewClosed -= KidozViewClosed;
+	}
+
 	void KidozViewOpened(string value) {
 		// Background audio is faded while a Kidoz view covers the app and restarted when it
 		// closes.

@@ -154,7 +154,10 @@ public class Controller_parentsMenu : MonoBehaviour {
 	}
 
 	private void SetParentsMenuInactive(){
-		ParentsMenu.SetActive(false);
+		// A reopen within the 0.3 s keeps the menu shown.
+		if(!MenuIsOpen){
+			ParentsMenu.SetActive(false);
+		}
 	}
 
 	public void ShowContainer(GameObject btn){
@@ -227,6 +230,10 @@ public class Controller_parentsMenu : MonoBehaviour {
 	}
 
 	void ReceiveParentsMenuData(JSONNode data){
+		// Another page chosen, or the container closed, before the answer came: it is not shown.
+		if(!ContainerVisible || AboutUsContainer.activeSelf || PrivacyContainer.activeSelf){
+			return;
+		}
 		FeedbackMessages = data["feedback_messages"];
 		// The ScrollRect is re-pointed at whichever page is shown, and that page is scrolled back
 		// to its top.

@@ -695,12 +695,13 @@ public class Controller_talePlayer : MonoBehaviour
             LoadSecondaryBundleData(bundle, PackId);
         };
 
-        SoundDownloadInProgress = true;
+        downloadInProgress = true;
         AppMaster.FTBundle.Download(SecondaryBundleUrl, version, "DownloadTaleSecondaryBundle", bundleLoaded);
     }
 
     void LoadSecondaryBundleData(AssetBundle bundle, int PackId)
     {
+        downloadInProgress = false;
         AssetBundleInfo bInfo = new AssetBundleInfo();
         bInfo.bundle = bundle;
         bInfo.bundleUrl = SecondaryBundleUrl;

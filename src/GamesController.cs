@@ -339,8 +339,6 @@ public class GamesController : MonoBehaviour {
 	{
 		if(GetGamesData() == null)
 			return;
-				
-		SendAStartGameRequest();
 
 		// The first tap only expands the button and names the game. A second tap within
 		// SecondsBeforeButtonCollapse opens it. Single-tale builds always open at once.
@@ -377,6 +375,7 @@ public class GamesController : MonoBehaviour {
 			}
 			
 			AppMaster.Parrot.StopLine();
+			SendAStartGameRequest();
 			
 			AppMaster.GameIsActive = true;
                         AppMaster.Instance.FadeBackgroundAudio(false, true);
@@ -416,8 +415,6 @@ public class GamesController : MonoBehaviour {
 	{
 		if(GetGamesData() == null)
 			return;
-
-		SendAStartGameRequest();
 		
 		if(PuzzleExpanded == false && AppMaster.Config.is_single_tale != true)
 		{
@@ -448,6 +445,7 @@ public class GamesController : MonoBehaviour {
 			}
 			
 			AppMaster.Parrot.StopLine();
+			SendAStartGameRequest();
 			
 			AppMaster.GameIsActive = true;
                         AppMaster.Instance.FadeBackgroundAudio(false, true);

@@ -40,11 +40,11 @@ public class Notifications : MonoBehaviour {
 		AppMaster.FTAjax.Get(null, iostokenparams, "push_popup", false, null, string.Empty);
 
 		var iosparams = new System.Collections.Hashtable();
-		iosparams["receive_notifications"] = 0;
+		iosparams["receive_notifications"] = 1;
 		AppMaster.FTAjax.Get(delegate(SimpleJSON.JSONNode data) {
 			// Config is updated only in the success callback, so it changes only once the server
 			// call returns.
-			AppMaster.Config.receive_notifications = 0;
+			AppMaster.Config.receive_notifications = 1;
 		}, iosparams, "set_user_receive_notifications", false, null, string.Empty);
 		
 		FTUtilites.LogAnalyticsEvent("NotificationsPopupYes");

@@ -120,6 +120,10 @@ public class ParentGate : MonoBehaviour {
 			// Top and bottom starts measure vertical movement. Left and right starts measure
 			// horizontal movement.
 			foreach (Touch touch in Input.touches) {
+				// A finger that joins after the start has no slot and is not counted.
+				if (i >= DragDeltas.Count) {
+					break;
+				}
 				if (StartDirection == 0 || StartDirection == 2) {
 					DragDeltas[i] += touch.deltaPosition.y;
 				} else {

@@ -60,10 +60,11 @@ public class PlayerTooltip : MonoBehaviour {
 			) },
 		}, 0.33f );
 		IAmVisible = false;
-		// The flag is cleared before deactivation, so a Show inside these 0.33 s reactivates, then
-		// this timeout may still hide it.
+		// A Show inside these 0.33 s sets the flag again, and then this timeout leaves it shown.
 		AppMaster.SetTimeout ( () => {
-			base.gameObject.SetActive ( false );
+			if ( !IAmVisible ) {
+				base.gameObject.SetActive ( false );
+			}
 		}, 0.33f );
 	}
 

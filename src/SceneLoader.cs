@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
+using System.Linq;
 
 public class SceneLoader : MonoBehaviour
 {
@@ -213,7 +214,7 @@ public class SceneLoader : MonoBehaviour
         {
             anim = (Animation)AnimationsInScene[i];
             anim.Stop();
-            foreach (AnimationState animState in anim)
+            foreach (AnimationState animState in anim.Cast<AnimationState>().ToList())
             {
                 anim.RemoveClip(animState.clip.name);
             }
@@ -387,9 +388,9 @@ public class SceneLoader : MonoBehaviour
                         }
                     }
 
-                    // With no tips at all, protips.Count is 0 and indexing the list throws.
+                    // With no tips at all, the random protip text is shown.
                     int RandomProtipKey = UnityEngine.Random.Range(0, protips.Count);
-                    ProtipText = protips[RandomProtipKey];
+                    ProtipText = protips.Count > 0 ? protips[RandomProtipKey] : AppMaster.Config.RandomProtipText;
                 }
             }
             else

@@ -13,10 +13,11 @@ public class ParentsTests
 		return Play.Find(parent).transform.Cast<Transform>().Select(t => t.Find(child).GetComponent<Text>().text).ToArray();
 	}
 
-	static void Swipe(ParentGate gate, int fingers, Vector2 delta)
+	static void Swipe(ParentGate gate, int fingers, Vector2 delta, int joining = 0)
 	{
 		Input.touches = Enumerable.Repeat(new Touch { deltaPosition = delta }, fingers).ToArray();
 		gate.OnDragStart();
+		Input.touches = Enumerable.Repeat(new Touch { deltaPosition = delta }, fingers + joining).ToArray();
 		gate.OnDrag();
 		Input.touches = new Touch[0];
 	}
@@ -82,10 +83,15 @@ public class ParentsTests
 			Swipe(gate, fingers, -delta);
 			host.Run(1);
 			Assert.Equal("ParentsGate", AppMaster.CurrentlyOpenPopupName);
-			Swipe(gate, fingers, delta);
+			Swipe(gate, fingers, delta, 1); // a finger that joins during the swipe is not counted
 			host.Run(1);
 			Assert.Equal(string.Empty, AppMaster.CurrentlyOpenPopupName);
 			Assert.Equal("About us", Text("AboutUs"));
+			// Reopened while it still slides shut, the menu stays open.
+			host.Tap("CloseBtn");
+			GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_parentsMenu>().ShowMenu();
+			host.Run(1);
+			Assert.NotNull(Play.Find("ParentsMenu"));
 			host.Command("tap CloseBtn");
 			// On the web the swipe gate has a Continue button.
 			AppMaster.Config.platform = "web";

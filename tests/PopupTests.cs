@@ -22,6 +22,8 @@ public class PopupTests
 			host.Command("tap ButtonYes");
 			Assert.Equal(1, host.Asked("push_popup_yes=1"));
 			Assert.Equal(1, host.Asked("action=set_user_receive_notifications"));
+			Assert.Equal(1, host.Asked("receive_notifications=1"));
+			Assert.Equal(1, AppMaster.Config.receive_notifications);
 			Assert.Null(Play.Find("NotificationsPopup"));
 			Assert.True(AppMaster.ShouldPointToTheHouse);
 			Assert.Null(AppMaster.PopupCloseCallback);

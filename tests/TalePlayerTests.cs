@@ -38,7 +38,9 @@ public class TalePlayerTests
 			host.Command("tap SubsButton");
 			Assert.Null(Play.Find("TaleText"));
 			Assert.Equal("Subtitles off", Text("SubtitlesTTTitle"));
+			host.Tap("PlayButton"); // hides the tooltip, and it is shown again at once
 			host.Command("tap SubsButton");
+			Assert.Equal("Subtitles on", Text("SubtitlesTTTitle"));
 			host.Command("tap SoundButton");
 			Assert.Equal(0, AppMaster.TaleSound.GetComponent<AudioSource>().volume);
 
