@@ -182,7 +182,8 @@ public class Parrot : MonoBehaviour {
 	public JSONNode Config;
 	/// <summary>
 	/// Starts one async load per clip; sounds fills in over later frames, so lookups made right
-	/// after this call may miss and fall back to the dummy sound.
+	/// after this call may miss and fall back to the dummy sound. The loads run on AppMaster.Config,
+	/// so StopLine's StopAllCoroutines does not cancel them.
 	/// </summary>
 	public void SetConfig(AssetBundle bundle, JSONNode config) {
 		this.Config = config;
@@ -205,7 +206,7 @@ public class Parrot : MonoBehaviour {
 			}
 		}
 		foreach ( string file in files ) {
-			base.StartCoroutine (ExtractSoundsFromBundle (bundle, file));
+			AppMaster.Config.StartCoroutine (ExtractSoundsFromBundle (bundle, file));
 		}
 	}
 
@@ -214,8 +215,9 @@ public class Parrot : MonoBehaviour {
 		yield return request;
 		AudioClip sound = request.asset as AudioClip;
 		// Dictionary.Add throws if the same file name is loaded twice, e.g. if SetConfig runs
-		// again with the same bundle.
-		sounds.Add (file, sound);
+		// again with the same bundle. A clip missing from the bundle is left out, so the dummy
+		// sound plays for it.
+		if ( sound != null ) sounds.Add (file, sound);
 	}
 
 	/// <summary>
@@ -304,8 +306,12 @@ public class Parrot : MonoBehaviour {
 			parameters.Add ("sound", soundFile);
 			FTUtilites.LogAnalyticsEvent ("PlayDummySound", parameters);
 			// The fallback clip is played without sayLine, so the parrot stays silent-mouthed for
-			// the dummy sound.
+			// the dummy sound; the callback is timed off its length instead.
 			soundFile = "dummy" + "_1";
+			if ( callback != null ) {
+				base.StartCoroutine (this.DelayCallback (callback, sounds[soundFile].length + delay));
+				endCallback = null;
+			}
 		} else {
 			AppMaster.Parrot.sayLine (line, sounds [soundFile].length);
 		}
@@ -337,20 +343,20 @@ public class Parrot : MonoBehaviour {
 		callbackDelay = delay;
 
 		if ( randomId == 0 ) {
-			// Range with int bounds excludes the max, so with N variants this picks 1..N-1 and
-			// never the last one; with one variant it always returns 1.
-			randomId = global::UnityEngine.Random.Range ( 1, Config[SoundId].Count );
+			// Range with int bounds excludes the max, so with N variants this picks 1..N; with one
+			// variant it always returns 1.
+			randomId = global::UnityEngine.Random.Range ( 1, Config[SoundId].Count + 1 );
 		}
 
 		if ( AmbientSound ) {
 			//if the same sound as the last one has been issued, and there are more sound options for this sound id, make sure the sound is different
 			if ( SoundId == this.LastAmbientSoundPlayed && randomId == this.LastAmbientSoundRandomId && Config[SoundId].Count > 1 ) {
-				// Range excludes the max, so this loop can only end if Count is at least 3, giving
-				// two distinct pickable ids.
+				// Count is at least 2 here, so there is another id to pick.
 				while ( randomId == this.LastAmbientSoundRandomId ) {
-					randomId = global::UnityEngine.Random.Range ( 1, Config[SoundId].Count );
+					randomId = global::UnityEngine.Random.Range ( 1, Config[SoundId].Count + 1 );
 				}
 			}
+			this.LastAmbientSoundPlayed = SoundId;
 			this.LastAmbientSoundRandomId = randomId;
 		} else {
 			this.LastAmbientSoundRandomId = 0;

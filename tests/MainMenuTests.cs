@@ -169,6 +169,19 @@ public class MainMenuTests
 	}
 
 	[Fact]
+	public void AnItemClipMissingFromTheParrotsBundlePlaysTheDummySound()
+	{
+		using (Host host = Play.Start(MenuPrefs(), 15))
+		{
+			AppMaster.Parrot.SetConfig(AssetBundle.Parse("@AudioClip item_kite_unlock_1 1.2"), JSON.Parse("{\"items\": {\"kite\": {\"tap\": {\"talk\": {\"sequence\": [\"ah\", \"vowel\"]}}, \"unlock\": {\"talk\": {\"sequence\": [\"eh\", \"vowel\"]}}}}}"));
+			AppMaster.Parrot.PlayItemSound("kite");
+			Assert.Equal("dummy", Said);
+			AppMaster.Parrot.PlayItemSound("kite", true);
+			Assert.Equal("item_kite_unlock_1", Said);
+		}
+	}
+
+	[Fact]
 	public void ATaleIsLockedByFreeModeVipAndTheRulesOfItsVipType()
 	{
 		Host.ResetStatics();
