@@ -32,6 +32,7 @@ public class AppAvailability  {
 		{
 		     AndroidJavaObject appInfo = appList.Call<AndroidJavaObject>("get", i);
 		     string packageNew = appInfo.Get<string>("packageName");
+		     appInfo.Dispose();
 		     if ( packageNew.CompareTo(package) == 0)  {
 				    return true;
 		     }

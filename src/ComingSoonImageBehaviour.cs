@@ -30,10 +30,15 @@ public class ComingSoonImageBehaviour : MonoBehaviour {
 		// The size 803x647 must match the Rect passed to Sprite.Create below.
 		Texture2D newTexture = new Texture2D(803, 647, (AppMaster.Config.platform == "ios" ? TextureFormat.ARGB32 : TextureFormat.ARGB32), false);
 
-		WWW www = new WWW(Url);
-		yield return www;
+		using (WWW www = new WWW(Url)) {
+			yield return www;
 
-		www.LoadImageIntoTexture(newTexture);
+			// A failed download leaves the slide and the cache as they were, so a later opening tries again.
+			if (!string.IsNullOrEmpty(www.error)) {
+				yield break;
+			}
+			www.LoadImageIntoTexture(newTexture);
+		}
 		Sprite MyImage = Sprite.Create(newTexture, new Rect(0,0,803,647), new Vector2(0.5f, 0.5f), 100);
 		
 		gameObject.GetComponent<Image>().sprite = MyImage;

@@ -174,7 +174,7 @@ public class FTAjax : MonoBehaviour
 			{
 				AppMaster.Instance.ShowErrorPopup(ErrorPopupAction);
 			}
-			else
+			else if (data != null)
 			{
 				if (onComplete != null)
 				{
@@ -310,6 +310,12 @@ public class FTAjax : MonoBehaviour
 		
 		yield return www;
 		
+		//A failed download is neither shown nor saved, so the image is loaded again the next time
+		if (!string.IsNullOrEmpty(www.error))
+		{
+			yield break;
+		}
+
 		www.LoadImageIntoTexture(newTexture);
 		
 		Sprite NewSprite = Sprite.Create(newTexture, new Rect(0, 0, size.x, size.y), new Vector2(0.5f, 0.5f), 100.0f);

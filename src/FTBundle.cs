@@ -67,12 +67,15 @@ public class FTBundle : MonoBehaviour
 		return result;
 	}
 	
-	//CURRENTLY IN PROGRESS DOWNLOADS ARE STOPPED, LOADED BUNDLES ARE UNLOADED
+	//CURRENTLY IN PROGRESS DOWNLOADS ARE STOPPED AND THEIR WWWs DISPOSED, LOADED BUNDLES ARE UNLOADED
 	public void ResetClass()
 	{
 		StopAllCoroutines();
 		
-		foreach(string key in new List<string>(DownloadedBundles.Keys))
+		List<string> keys = new List<string>(DownloadedBundles.Keys);
+		keys.AddRange(DownloadWWWs.Keys);
+
+		foreach(string key in keys)
 		{
 			Dispose(key);
 		}
@@ -146,12 +149,12 @@ public class FTBundle : MonoBehaviour
 		{
 			DownloadWWWs[BundleUrl] = www;
 			 
-			//DOWNLOAD BUNDLE ACTION
-			yield return DownloadWWWs[BundleUrl];
+			//DOWNLOAD BUNDLE ACTION (A SECOND DOWNLOAD OF THE SAME URL MAY HAVE REPLACED DownloadWWWs[BundleUrl] MEANWHILE)
+			yield return www;
 			
-			if (!string.IsNullOrEmpty(DownloadWWWs[BundleUrl].error))
+			if (!string.IsNullOrEmpty(www.error))
 			{
-				DownloadRetries[BundleUrl]++; Debug.Log(DownloadWWWs[BundleUrl].error);
+				DownloadRetries[BundleUrl]++; Debug.Log(www.error);
 
 				if ((DownloadRetries[BundleUrl] <= DownloadRetriesMax && !AppMaster.OfflineMode) || (AppMaster.OfflineMode && DownloadRetries[BundleUrl] < 1))
 				{
@@ -210,10 +213,13 @@ public class FTBundle : MonoBehaviour
 			else
 			{
 				//IN CASE OF OK, THE BUNDLE IS MARKED AS DOWNLOADED
-				BundleHasBeenDownloaded.Add (BundleUrl, true);
+				BundleHasBeenDownloaded[BundleUrl] = true;
 
-				//Downloaded bundle is stored here AND PROVIDED TO CALLBACK
-				DownloadedBundles.Add(BundleUrl, DownloadWWWs[BundleUrl].assetBundle);
+				//Downloaded bundle is stored here AND PROVIDED TO CALLBACK (ONE LOADED BY A DOWNLOAD OF THE SAME URL THAT ENDED FIRST IS KEPT)
+				if (!DownloadedBundles.ContainsKey(BundleUrl))
+				{
+					DownloadedBundles.Add(BundleUrl, www.assetBundle);
+				}
 
 				//SUCCESS CALLBACK
 				Callback(DownloadedBundles[BundleUrl]);

@@ -69,6 +69,38 @@ public class BundleAndAjaxTests
 	}
 
 	[Fact]
+	public void TwoDownloadsOfTheSameUrlAtOnceBothGetTheBundle()
+	{
+		using (Host host = Play.Start())
+		{
+			string url = host.Server.Url + "appAssets/bundles/rc501_web_title_2_63.Bundle";
+			int logged = host.Log.Count;
+			Attempt first = Download(url, 9);
+			Attempt second = Download(url, 9);
+			host.Run(2);
+			Assert.NotNull(first.Bundle);
+			Assert.NotNull(second.Bundle);
+			Assert.DoesNotContain(host.Log.Skip(logged), line => line.StartsWith("Exception"));
+		}
+	}
+
+	[Fact]
+	public void AnUnparsableAnswerRunsOnlyTheErrorCallbackAndIsNotSavedAsTheTale()
+	{
+		using (Host host = Play.Start())
+		{
+			host.Server.SetAnswer("tale", "<html>Bad gateway</html>");
+			int completed = 0, errors = 0, logged = host.Log.Count;
+			AppMaster.FTAjax.Get(data => completed++, new Hashtable { { "id", "63" } }, "tale", false, () => errors++);
+			host.Run(1);
+			Assert.Equal(1, errors);
+			Assert.Equal(0, completed);
+			Assert.Equal(string.Empty, FTUtilites.getCookieString("tale_raw_responce_data_63"));
+			Assert.DoesNotContain(host.Log.Skip(logged), line => line.StartsWith("Exception"));
+		}
+	}
+
+	[Fact]
 	public void RequestsMissedOfflineAreKeptWithoutTheBackendUrlAndSentAgainUntilTheyGetThrough()
 	{
 		using (Host host = Play.Start())
