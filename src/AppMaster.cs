@@ -93,7 +93,7 @@ public class AppMaster : MonoBehaviour {
 	public static bool AutoReleaseLock = false;
 	public static float ReleaseLockAfterSeconds = 10;
 
-	public bool NewFadingIsOngoing = false;
+	public int FadesStarted = 0;
 	public bool BackgroundSoundIsPlaying = false;
 
 	private bool ListenForIOSNotificationsToken = false;
@@ -236,7 +236,8 @@ public class AppMaster : MonoBehaviour {
 	}
 
 	private IEnumerator FadeAudio(bool FadeIn, bool ParrotTalking) {
-		NewFadingIsOngoing = true;
+		// Each fade takes the next number; an older fade stops once a newer one has started.
+		int FadeNumber = ++FadesStarted;
 
 		AudioSource BGRSound = BackgroundSound.GetComponent<AudioSource>();
 		float MinVolume = ParrotTalking ? 0.05f : 0f;
@@ -249,8 +250,7 @@ public class AppMaster : MonoBehaviour {
 
 		DateTime lastTime = DateTime.Now.ToUniversalTime();
 		float delta = 0f;
-		NewFadingIsOngoing = false;
-		while (i <= 1.0f && NewFadingIsOngoing == false) {
+		while (i <= 1.0f && FadeNumber == FadesStarted) {
 			DateTime now = DateTime.Now.ToUniversalTime();
 			TimeSpan deltaSpan = now.Subtract(lastTime);
 			lastTime = now;
@@ -506,9 +506,8 @@ public class AppMaster : MonoBehaviour {
 			FTUtilites.CheckForIOSNotificationColdStart();
 		}
 
-		if (!IsPaused && Config.platform == "android" && Config.ShowPlusOneButton) {
-			// This assumes the main menu's ScriptController is loaded whenever the app resumes on
-			// Android with the +1 button shown.
+		if (!IsPaused && Config.platform == "android" && Config.ShowPlusOneButton && CurrentLevel == "mainMenu") {
+			// The +1 button is only in the main menu, which sets it up again whenever it opens.
 			GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_mainMenu>().ReinitPlusOneButton();
 		}
 	}
@@ -845,12 +844,14 @@ public class AppMaster : MonoBehaviour {
 		// The Wi-Fi indicator exists only in these two scenes.
 		if (CurrentLevel == "mainMenu" || CurrentLevel == "characterHouse") {
 			GameObject ScriptController = GameObject.FindGameObjectWithTag("ScriptController");
+			// While a scene loads, its controller can be missing or still the last scene's; the
+			// scene's own controller checks again when it starts.
 			if(CurrentLevel == "mainMenu") {
-				if (ScriptController.GetComponent<Controller_mainMenu>() != null) {
+				if (ScriptController != null && ScriptController.GetComponent<Controller_mainMenu>() != null) {
 					ScriptController.GetComponent<Controller_mainMenu>().WifiButton.GetComponent<WifiButtonBehaviour>().UpdateStatus();
 				}
 			}
-			else {
+			else if (ScriptController != null && ScriptController.GetComponent<Controller_characterHouse>() != null) {
 				ScriptController.GetComponent<Controller_characterHouse>().WifiButton.GetComponent<WifiButtonBehaviour>().UpdateStatus();
 			}
 		}

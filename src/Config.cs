@@ -338,7 +338,7 @@ public class Config : MonoBehaviour {
 				}
 				platform_for_bundles = "android";
 				DisplayMetricsAndroid();
-				float a = Mathf.Sqrt (Mathf.Pow ((WidthPixels / DensityDPI), 2) + (Mathf.Pow ((HeightPixels / DensityDPI), 2)));
+				float a = Mathf.Sqrt (Mathf.Pow (((float)WidthPixels / DensityDPI), 2) + (Mathf.Pow (((float)HeightPixels / DensityDPI), 2)));
 				if(a > 5)
 					isTablet = true;
 			}
@@ -563,7 +563,8 @@ public class Config : MonoBehaviour {
 		{
 			foreach(JSONNode tale_id in data["user_purchased_tales"].Childs)
 			{
-				UserPurchasedTales.Add(tale_id.AsInt);
+				if(!UserPurchasedTales.Contains(tale_id.AsInt))
+					UserPurchasedTales.Add(tale_id.AsInt);
 			}
 		}
 
@@ -615,7 +616,8 @@ public class Config : MonoBehaviour {
 		{
 			foreach(JSONNode c_item in JSON.Parse(data["my_items"].Value).Childs)
 			{
-				MyItems.Add(c_item.AsInt);
+				if(!MyItems.Contains(c_item.AsInt))
+					MyItems.Add(c_item.AsInt);
 			}
 		}
 		
@@ -786,7 +788,7 @@ public class Config : MonoBehaviour {
 		}
 	}
 
-	public JSONNode LanguagesConfig;
+	public JSONNode LanguagesConfig = new JSONArray();
 
 	public Dictionary<string, Sprite> LanguageIcons = new Dictionary<string, Sprite>();
 

@@ -154,12 +154,10 @@ public class TaleButtonBehaviour : MonoBehaviour {
 		}
 		CheckForPaymentStatus();
 		
-		// A load that failed for lack of network already counted in talesLoaded, so the count is
-		// taken back before retrying to keep it from being counted twice.
+		// A load that failed for lack of network is retried, waiting its turn like any other load.
 		if(IDidNotLoadMyStuffBecauseOfTheInternet)
 		{
-			AppMaster.talesLoaded--;
-			LoadStuff();
+			PrepareToLoadStuff();
 		}
 	}
 	
@@ -249,8 +247,10 @@ public class TaleButtonBehaviour : MonoBehaviour {
 		else
 		{
 			// The first tap speaks the title, shrinks and greys every other button and enlarges
-			// this one until waitForCollapse undoes it.
-			AppMaster.Parrot.sayTaleTitle(lipsync["lipsync"], mySound);
+			// this one until waitForCollapse undoes it. A title whose download failed has no
+			// lipsync, so the parrot does not say it.
+			if(lipsync != null)
+				AppMaster.Parrot.sayTaleTitle(lipsync["lipsync"], mySound);
 			
 			GameObject[] TaleButtons = GameObject.FindGameObjectsWithTag("TaleButton");
 			foreach(GameObject TaleButton in TaleButtons)
@@ -482,6 +482,11 @@ public class TaleButtonBehaviour : MonoBehaviour {
 		}
 		if((iHaveLoadedMyStuff && !IDidNotLoadMyStuffBecauseOfTheInternet) || CurrentlyLoadingStuff) return;
 		
+		// A load that failed for lack of network already counted in talesLoaded, so the count is
+		// taken back when its retry starts to keep it from being counted twice.
+		if(IDidNotLoadMyStuffBecauseOfTheInternet)
+			AppMaster.talesLoaded--;
+		
 		// Set before the cache checks; every path that finishes clears it again, including the
 		// download error callback.
 		AppMaster.TaleButtonLoading = true;
@@ -528,8 +533,8 @@ public class TaleButtonBehaviour : MonoBehaviour {
 
 		AppMaster.FTBundle.Download(BundleUrl, bundleVersion, "DownloadTaleTitleBundle",(AssetBundle bundle)=>{
 			// The download can finish after the button has been destroyed, so the coroutine only
-			// starts when the object still exists.
-			if(gameObject != null)
+			// starts when the button still exists.
+			if(this != null)
 				StartCoroutine(LoadDataFromBundle(bundle));
 		}, new Dictionary<string, System.Action>(){
 			{"OnError",()=>{

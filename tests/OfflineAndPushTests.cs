@@ -159,6 +159,29 @@ public class OfflineAndPushTests
 	}
 
 	[Fact]
+	public void AnInternetCheckAnsweredWhileTheTalePlayerLoadsFromTheHouseKeepsThePollingGoing()
+	{
+		using (Host host = Play.Start(MenuPrefs()))
+		{
+			host.Command("tap HouseButton");
+			host.Run(4);
+			Assert.Equal("characterHouse", Application.loadedLevelName);
+			AppMaster.Config.tale_to_play = 63;
+			GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_characterHouse>().ReplayTale();
+			for (int i = 0; i < 100 && Application.loadedLevelName != "talePlayer"; i++) host.Run(Host.Frame);
+			Assert.Equal("characterHouse", AppMaster.CurrentLevel);
+
+			// The answer of the check in progress arrives before the tale player has started.
+			AppMaster.Instance.StopCoroutine("CheckForInternetTimeout");
+			AppMaster.Instance.CheckForInternetAction(true);
+			int asked = host.Asked("/internet.txt");
+			host.Run(6);
+			Assert.Equal("talePlayer", AppMaster.CurrentLevel);
+			Assert.True(host.Asked("/internet.txt") > asked);
+		}
+	}
+
+	[Fact]
 	public void TheOfflineTooltipOpensOnlyOnTheChangeToOfflineAndNotAfterAClickUntilTheNextChange()
 	{
 		using (Host host = Play.Start(MenuPrefs()))

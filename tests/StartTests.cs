@@ -18,6 +18,19 @@ public class StartTests
 	}
 
 	[Fact]
+	public void WithNoEditionsInTheInitAnswerTheAppStillLoadsItsTextsAndOpensTheMenu()
+	{
+		using (Host host = Play.Start(Play.MenuPrefs(), 0))
+		{
+			host.Server.SetAnswer("init", host.Server.ReadData("init.json").Replace("\"languages\"", "\"no_languages\""));
+			host.Run(12);
+			Assert.Equal("mainMenu", Application.loadedLevelName);
+			Assert.Equal(100, GameObject.Find("SceneLoader").GetComponent<SceneLoader>().percentLoaded);
+			Assert.Equal("Parents", Play.Text("ParentsButton"));
+		}
+	}
+
+	[Fact]
 	public void TheSingleTaleLandingSaysTheTitleAndTheTutorialAndPlayOpensTheTale()
 	{
 		string prefs = Play.NewPrefs();
