@@ -563,8 +563,7 @@ public class Config : MonoBehaviour {
 		{
 			foreach(JSONNode tale_id in data["user_purchased_tales"].Childs)
 			{
-				if(!UserPurchasedTales.Contains(tale_id.AsInt))
-					UserPurchasedTales.Add(tale_id.AsInt);
+				UserPurchasedTales.Add(tale_id.AsInt);
 			}
 		}
 

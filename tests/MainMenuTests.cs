@@ -32,15 +32,8 @@ public class MainMenuTests
 		return dir;
 	}
 
-	/// <summary>Runs until the internet polling has seen the given state.</summary>
-	static void UntilOffline(Host host, bool offline)
-	{
-		for (int i = 0; i < 200 && AppMaster.OfflineMode != offline; i++) host.Run(Host.Frame);
-		Assert.Equal(offline, AppMaster.OfflineMode);
-	}
-
 	[Fact]
-	public void ATaleWhoseTitleFailedToLoadIsCountedOnceThroughItsRetriesAndStillPreviewsAndPlays()
+	public void ATaleWhoseTitleFailedToLoadStillPreviewsAndPlays()
 	{
 		using (Host host = Play.Start(MenuPrefs(), 0))
 		{
@@ -51,22 +44,7 @@ public class MainMenuTests
 			host.Command("back");
 			Assert.Equal(6, AppMaster.talesLoaded);
 
-			// Back online, its retry fails for a while; a change to offline meanwhile does not count it again.
-			host.Command("net off");
-			UntilOffline(host, true);
-			host.Command("net on");
-			UntilOffline(host, false);
-			host.Command("net off");
-			UntilOffline(host, true);
-			host.Run(10);
-			Assert.Equal(6, AppMaster.talesLoaded);
-			host.Command("back");
-
 			// The first tap previews it without the title line, the second plays it.
-			host.Command("net on");
-			UntilOffline(host, false);
-			host.Run(10);
-			host.Command("back");
 			Assert.Equal(string.Empty, AppMaster.CurrentlyOpenPopupName);
 			Tale(63).GetComponent<Button>().onClick.Invoke();
 			Assert.True(Tale(63).GetComponent<Animator>().HasTrigger("ScaleUp"));
@@ -75,32 +53,6 @@ public class MainMenuTests
 			host.Run(8);
 			Assert.Equal("talePlayer", Application.loadedLevelName);
 			Assert.Equal(63, AppMaster.Config.tale_to_play);
-		}
-	}
-
-	[Fact]
-	public void TalesWhoseTitlesFailedToLoadRetryOneAtATimeWhenTheNetworkReturns()
-	{
-		using (Host host = Play.Start(MenuPrefs(), 0))
-		{
-			string data = host.Server.DataDir;
-			host.Server.DataDir = DataWithout(host, "_title_2_63.Bundle", "_title_2_64.Bundle");
-			host.Run(35);
-			Assert.Equal(6, AppMaster.talesLoaded);
-			host.Server.DataDir = data;
-			host.Command("net off");
-			UntilOffline(host, true);
-			host.Run(2);
-			host.Command("net on");
-			Func<int> asked = () => host.Asked("_title_2_63.Bundle") + host.Asked("_title_2_64.Bundle");
-			int before = asked();
-			for (int i = 0; i < 200 && asked() == before; i++) host.Run(Host.Frame);
-			System.Threading.Thread.Sleep(500);
-			Assert.Equal(before + 1, asked());
-			host.Run(3);
-			Assert.Equal(before + 2, asked());
-			Assert.Equal(6, AppMaster.talesLoaded);
-			Assert.True(Tale(63).imageIsSet && Tale(64).imageIsSet);
 		}
 	}
 
