@@ -19,6 +19,43 @@ public class MainMenuTests
 
 	static int[] Ids(Transform page) { return Tales(page).Select(b => b.taleId).ToArray(); }
 
+	/// <summary>A copy of the server's data without the bundles whose names end so, for downloads that fail.</summary>
+	static string DataWithout(Host host, params string[] bundles)
+	{
+		string dir = Path.Combine(Path.GetDirectoryName(Play.NewPrefs()), "data");
+		foreach (string file in Directory.GetFiles(host.Server.DataDir, "*", SearchOption.AllDirectories).Where(f => !bundles.Any(b => f.EndsWith(b))))
+		{
+			string copy = Path.Combine(dir, Path.GetRelativePath(host.Server.DataDir, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		return dir;
+	}
+
+	[Fact]
+	public void ATaleWhoseTitleFailedToLoadStillPreviewsAndPlays()
+	{
+		using (Host host = Play.Start(MenuPrefs(), 0))
+		{
+			host.Server.DataDir = DataWithout(host, "_title_2_63.Bundle");
+			host.Run(25);
+			Assert.Equal("mainMenu", Application.loadedLevelName);
+			Assert.Equal("ErrorPopup", AppMaster.CurrentlyOpenPopupName);
+			host.Command("back");
+			Assert.Equal(6, AppMaster.talesLoaded);
+
+			// The first tap previews it without the title line, the second plays it.
+			Assert.Equal(string.Empty, AppMaster.CurrentlyOpenPopupName);
+			Tale(63).GetComponent<Button>().onClick.Invoke();
+			Assert.True(Tale(63).GetComponent<Animator>().HasTrigger("ScaleUp"));
+			Assert.True(Tale(64).GetComponent<Animator>().HasTrigger("Desaturate"));
+			Tale(63).GetComponent<Button>().onClick.Invoke();
+			host.Run(8);
+			Assert.Equal("talePlayer", Application.loadedLevelName);
+			Assert.Equal(63, AppMaster.Config.tale_to_play);
+		}
+	}
+
 	[Fact]
 	public void TheMenuListsPagesOfTalesScrollsPreviewsAndPlaysATaleAndLocksTalesByVipType()
 	{
