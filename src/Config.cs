@@ -898,7 +898,8 @@ public class Config : MonoBehaviour {
 			{
 				result = Resources.Load <AudioClip>("Sounds/" + file);
 			}
-			if(!file.Contains("background"))
+			// A clip missing from the bundle is left out, so the dummy sound plays for it.
+			if(!file.Contains("background") && result != null)
 			{
 				AppMaster.Parrot.sounds.Add(file, result);
 			}
@@ -940,7 +941,10 @@ public class Config : MonoBehaviour {
 			yield return request;
 
 			result = (request.asset as AudioClip);
-			AppMaster.Parrot.sounds.Add(file, result);
+			if(result != null)
+			{
+				AppMaster.Parrot.sounds.Add(file, result);
+			}
 		}
 		Debug.Log("Sounds processed");
 

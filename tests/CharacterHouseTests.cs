@@ -44,6 +44,24 @@ public class CharacterHouseTests
 	}
 
 	[Fact]
+	public void AnItemWhoseClipsTheAppBundleLacksPlaysTheDummySound()
+	{
+		using (Host host = Play.Start(Play.MenuPrefs(null, "progress_house_showed", "1"), 0))
+		{
+			host.Server.SetAnswer("init", host.Server.ReadData("init.json").Replace("\"my_items\": \"[]\"", "\"my_items\": \"[1]\""));
+			host.Server.DataDir = DataWithout(host);
+			string app = Path.Combine(host.Server.DataDir, "bundles", "rc501_web_app_2_2048_final.Bundle");
+			File.WriteAllLines(app, File.ReadAllLines(app).Where(line => !line.StartsWith("@AudioClip item_crown_")));
+			host.Run(12);
+			EnterFromMenu(host);
+			host.Command("tap crown");
+			Assert.Equal("item_tap_1", Said);
+			host.Run(1.5f);
+			Assert.Equal("dummy", Said);
+		}
+	}
+
+	[Fact]
 	public void TheHouseExplainsItselfShowsItsItemsAndTvThenAfterATaleItsMapUnlocksThePickedItem()
 	{
 		using (Host host = Start("[1]"))

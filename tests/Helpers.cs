@@ -68,4 +68,17 @@ public static class Play
 	{
 		return Host.Active().FirstOrDefault(go => go.name == name);
 	}
+
+	/// <summary>A copy of the server's data without the bundles whose names end so, for downloads that fail.</summary>
+	public static string DataWithout(Host host, params string[] bundles)
+	{
+		string dir = Path.Combine(Path.GetDirectoryName(NewPrefs()), "data");
+		foreach (string file in Directory.GetFiles(host.Server.DataDir, "*", SearchOption.AllDirectories).Where(f => !bundles.Any(b => f.EndsWith(b))))
+		{
+			string copy = Path.Combine(dir, Path.GetRelativePath(host.Server.DataDir, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		return dir;
+	}
 }

@@ -19,19 +19,6 @@ public class MainMenuTests
 
 	static int[] Ids(Transform page) { return Tales(page).Select(b => b.taleId).ToArray(); }
 
-	/// <summary>A copy of the server's data without the bundles whose names end so, for downloads that fail.</summary>
-	static string DataWithout(Host host, params string[] bundles)
-	{
-		string dir = Path.Combine(Path.GetDirectoryName(Play.NewPrefs()), "data");
-		foreach (string file in Directory.GetFiles(host.Server.DataDir, "*", SearchOption.AllDirectories).Where(f => !bundles.Any(b => f.EndsWith(b))))
-		{
-			string copy = Path.Combine(dir, Path.GetRelativePath(host.Server.DataDir, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(copy));
-			File.Copy(file, copy);
-		}
-		return dir;
-	}
-
 	[Fact]
 	public void ATaleWhoseTitleFailedToLoadStillPreviewsAndPlays()
 	{
@@ -202,19 +189,6 @@ public class MainMenuTests
 			Assert.Contains(AppMaster.ParrotCurrentAnimatorController, new[] { "disappearing", "lookArround", "wingsPicking", "scratching", "yawning", "waving" });
 			host.Run(2);
 			Assert.Equal("ParrotLayerBottom", parrot.transform.parent.name);
-		}
-	}
-
-	[Fact]
-	public void AnItemClipMissingFromTheParrotsBundlePlaysTheDummySound()
-	{
-		using (Host host = Play.Start(MenuPrefs(), 15))
-		{
-			AppMaster.Parrot.SetConfig(AssetBundle.Parse("@AudioClip item_kite_unlock_1 1.2"), JSON.Parse("{\"items\": {\"kite\": {\"tap\": {\"talk\": {\"sequence\": [\"ah\", \"vowel\"]}}, \"unlock\": {\"talk\": {\"sequence\": [\"eh\", \"vowel\"]}}}}}"));
-			AppMaster.Parrot.PlayItemSound("kite");
-			Assert.Equal("dummy", Said);
-			AppMaster.Parrot.PlayItemSound("kite", true);
-			Assert.Equal("item_kite_unlock_1", Said);
 		}
 	}
 
