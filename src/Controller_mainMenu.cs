@@ -618,7 +618,7 @@ public class Controller_mainMenu : MonoBehaviour {
 	
 	public void ReinitPlusOneButton () {
 		if (plusOneButton != null) {
-			plusOneButton.reinitiаlize();
+			plusOneButton.reinitialize();
 		}
 	}
 

@@ -29,10 +29,7 @@ public class PlusOneButton  {
         }
     }
 
-    /// <summary>
-    /// The name contains a non-Latin character; callers must use it exactly as written.
-    /// </summary>
-    public void reinitiаlize() {
+    public void reinitialize() {
         if (Application.platform == RuntimePlatform.Android) {
             goolgePlusHandler.Call("reinitializePlusOneButton");
         }
