@@ -603,12 +603,12 @@ public class Controller_mainMenu : MonoBehaviour {
 		PlusOneParams ButtonParams = new PlusOneParams();
 		ButtonParams.X = ButtonXCoordinate;
 		ButtonParams.Y = ButtonYCoordinate;
-		ButtonParams.Size = 2;
-		ButtonParams.Annotation = 1;
+		ButtonParams.Size = PlusOneParams.SIZE_TALL;
+		ButtonParams.Annotation = PlusOneParams.ANNOTATION_BUBBLE;
 		
 		if (!AppMaster.Config.isTablet) {
 			// On phones the annotation is dropped to save horizontal space.
-			ButtonParams.Annotation = 0;
+			ButtonParams.Annotation = PlusOneParams.ANNOTATION_NONE;
 		}
 		
 		plusOneButton = new PlusOneButton(AppLink, ButtonParams);
