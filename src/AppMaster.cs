@@ -254,7 +254,7 @@ public class AppMaster : MonoBehaviour {
 			DateTime now = DateTime.Now.ToUniversalTime();
 			TimeSpan deltaSpan = now.Subtract(lastTime);
 			lastTime = now;
-			delta = ((float)deltaSpan.Minutes * 60f + deltaSpan.Seconds + (deltaSpan.Milliseconds / 1000f));
+			delta = (deltaSpan.Minutes * 60f + deltaSpan.Seconds + (deltaSpan.Milliseconds / 1000f));
 
 			i += step * Time.deltaTime;
 			BGRSound.volume = Mathf.Lerp(start, end, i);
@@ -282,7 +282,7 @@ public class AppMaster : MonoBehaviour {
 			DateTime now = DateTime.Now.ToUniversalTime();
 			TimeSpan deltaSpan = now.Subtract(lastTime);
 			lastTime = now;
-			delta = ((float)deltaSpan.Minutes * 60f + deltaSpan.Seconds + (deltaSpan.Milliseconds / 1000f));
+			delta = (deltaSpan.Minutes * 60f + deltaSpan.Seconds + (deltaSpan.Milliseconds / 1000f));
 
 			i += step * delta;
 			BGRSound.volume = Mathf.Lerp(start, end, i);

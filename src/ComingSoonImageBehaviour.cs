@@ -19,7 +19,7 @@ public class ComingSoonImageBehaviour : MonoBehaviour {
 		// Reuses a sprite already cached for this tale, so reopening the popup does not download
 		// it again.
 		if (AppMaster.Config.ComingSoonImages.ContainsKey(TaleId.ToString())) {
-			gameObject.GetComponent<Image>().sprite = (Sprite)AppMaster.Config.ComingSoonImages[TaleId.ToString()];
+			gameObject.GetComponent<Image>().sprite = AppMaster.Config.ComingSoonImages[TaleId.ToString()];
 		} else {
 			StartCoroutine("LoadMyImage");
 		}

@@ -297,8 +297,8 @@ public class Config : MonoBehaviour {
 					string[] kv = PageGetKeyVals[i].Split(kvDelimiters);
 					if(kv.Length >= 2)
 					{
-						string cKey = WWW.UnEscapeURL(kv[0] as string);
-						string cValue = WWW.UnEscapeURL(kv[1] as string);
+						string cKey = WWW.UnEscapeURL(kv[0]);
+						string cValue = WWW.UnEscapeURL(kv[1]);
 						if(cKey == "instance")
 						{
 							int ci = 0;

@@ -359,7 +359,7 @@ public class Controller_mainMenu : MonoBehaviour {
 		}
 		
 		if (KidozButtonRel != null) {
-			((KidozButtonBehaviour)KidozButtonRel.GetComponent<KidozButtonBehaviour>()).MyText.GetComponent<Text>().text = AppMaster.Config.Text("kidoz_button");	
+			KidozButtonRel.GetComponent<KidozButtonBehaviour>().MyText.GetComponent<Text>().text = AppMaster.Config.Text("kidoz_button");	
 		}
 
 		if (ParentsMenuBtn.activeSelf) {

@@ -188,7 +188,7 @@ public class FTAjax : MonoBehaviour
 					FTUtilites.setCookie("tale_has_responce_data_" + options["id"], 1);
 					
 					int BundleVersion = data["bundle_created"].AsInt;
-					int TotalBundlesCount = Mathf.CeilToInt((float)data["tale_data"].Count / (float)AppMaster.Config.TaleBundlesSlidesPerBundle);
+					int TotalBundlesCount = Mathf.CeilToInt(data["tale_data"].Count / (float)AppMaster.Config.TaleBundlesSlidesPerBundle);
 					
 					FTUtilites.setCookie("tale_bundle_version_" + options["id"], BundleVersion);
 					FTUtilites.setCookie("tale_bundles_count_" + options["id"], TotalBundlesCount);

@@ -111,7 +111,7 @@ public class WifiButtonBehaviour : MonoBehaviour
 		if (AppMaster.CurrentLevel == "mainMenu")
 		{
 			// Get the script controller and deactivate the buttons if we have to
-			GameObject ScriptController = (GameObject)GameObject.FindGameObjectWithTag("ScriptController");
+			GameObject ScriptController = GameObject.FindGameObjectWithTag("ScriptController");
 			
 			// If the status just changed, activate or deactivate the play buttons
 			if (ScriptController != null && (AppMaster.OfflineMode != CurrentlyOffline))
@@ -134,7 +134,7 @@ public class WifiButtonBehaviour : MonoBehaviour
 			{
 				// Runs only on a real change, so repeated calls with the same state do not
 				// re-notify the buttons.
-				GameObject[] TaleButtons = (GameObject[])GameObject.FindGameObjectsWithTag("TaleButton");
+				GameObject[] TaleButtons = GameObject.FindGameObjectsWithTag("TaleButton");
 				foreach (GameObject Button in TaleButtons)
 				{
 					Button.GetComponent<TaleButtonBehaviour>().InternetStatusChanged();
