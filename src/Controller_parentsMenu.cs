@@ -161,8 +161,7 @@ public class Controller_parentsMenu : MonoBehaviour {
 	}
 
 	public void ShowContainer(GameObject btn){
-		string ButtonName = btn.name;
-		ShowContainerByName(ButtonName);
+		ShowContainerByName(btn.name);
 	}
 	
 	public void ShowContainerByName(string ButtonName){

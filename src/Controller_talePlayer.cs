@@ -787,8 +787,7 @@ public class Controller_talePlayer : MonoBehaviour
     private Texture2D GetTexture(string TextureName)
     {
         if (PlayingTheSingleTale) {
-            var tex = Resources.Load<Sprite>(TextureName).texture;
-            return tex;
+            return Resources.Load<Sprite>(TextureName).texture;
         } else {
             return theBundle.LoadAsset(TextureName, typeof(Texture2D)) as Texture2D;
         }

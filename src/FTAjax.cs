@@ -98,8 +98,7 @@ public class FTAjax : MonoBehaviour
 		{
 			if (onComplete != null)
 			{
-				JSONNode data = JSON.Parse(SavedData);
-				onComplete(data);
+				onComplete(JSON.Parse(SavedData));
 			}
 		}
 		else
@@ -209,15 +208,11 @@ public class FTAjax : MonoBehaviour
 		
 		if (string.IsNullOrEmpty(MissedCookie))
 		{
-			JSONNode empty = JSON.Parse("{}");
-			
-			return empty;
+			return JSON.Parse("{}");
 		}
 		else
 		{
-			JSONNode data = JSON.Parse(MissedCookie);
-			
-			return data;
+			return JSON.Parse(MissedCookie);
 		}	
 	}
 	

@@ -62,15 +62,13 @@ public class FTUtilites : MonoBehaviour
 		screenH = screenHeight;
 
 		float originalSize = 7.68f;
-		float width = screenWidth;
-		float height = screenHeight;
 		screenCoef = 1f;
 		
 		if(!isCharacterHouse)
 		{
 			// A 4:3 screen gives 1, so the camera keeps its original size there. For 1920x1080,
 			// coef = 1.777 * 0.75 = 1.333 and orthographicSize = 7.68 / 1.333 = 5.76.
-			screenCoef = width / height * 0.75f;
+			screenCoef = screenWidth / screenHeight * 0.75f;
 		}
 		
 		CurrentCamera.GetComponent<Camera>().orthographicSize = originalSize / screenCoef;

@@ -263,8 +263,7 @@ public class GamesController : MonoBehaviour {
                         // Maps the slide position to a pack. With 10 slides per pack, slide 10
                         // goes to pack 1 and slide 11 goes to pack 2.
                         int packId = Mathf.FloorToInt((counter - 1) / (float)AppMaster.Config.TaleBundlesSlidesPerBundle) + 1;
-                        Texture2D resultTexture = AssetBundles[packId].LoadAsset(TextureName, typeof(Texture2D)) as Texture2D;
-                        return resultTexture;
+                        return AssetBundles[packId].LoadAsset(TextureName, typeof(Texture2D)) as Texture2D;
                 }
                 else
                 {
