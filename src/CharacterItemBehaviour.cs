@@ -44,9 +44,9 @@ public class CharacterItemBehaviour : MonoBehaviour
                 AppMaster.Parrot.PlaySound("item_tap", null, 0, () =>
                 {
                     // Range's int upper bound is exclusive, so this is a fair coin: 0 or 1.
-                    bool a = UnityEngine.Random.Range(0, 2) == 1;
-                    Debug.Log(a);
-                    AppMaster.Parrot.PlayItemSound(name, a, .25f, () =>
+                    bool useUnlockLine = UnityEngine.Random.Range(0, 2) == 1;
+                    Debug.Log(useUnlockLine);
+                    AppMaster.Parrot.PlayItemSound(name, useUnlockLine, .25f, () =>
                     {
                         // The "tapOnItem" hint plays only after the first unlocked item tapped,
                         // once per run of AppMaster.
@@ -109,11 +109,11 @@ public class CharacterItemBehaviour : MonoBehaviour
         GetComponent<Animator>().SetTrigger("Appear");
         SetParticleSystemEmitting(true);
         Invoke("StopTheParticles", 1.5f); //stop the particles after the item-appearing animation is finished
-        var dem = new Dictionary<string, string>   // variable to store all the parameter of the event
+        var eventParams = new Dictionary<string, string>   // variable to store all the parameter of the event
         {
             {"ItemId", name}
         };
-        FTUtilites.LogAnalyticsEvent("UnlockItem", dem);// log the event to analytics methode
+        FTUtilites.LogAnalyticsEvent("UnlockItem", eventParams);// log the event to analytics methode
 
     }
 

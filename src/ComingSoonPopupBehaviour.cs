@@ -47,9 +47,9 @@ public class ComingSoonPopupBehaviour : MonoBehaviour {
 		
 		// The usage call is sent only on iOS while receive_notifications is still -1.
 		if (AppMaster.Config.receive_notifications == -1 && AppMaster.Config.platform == "ios") {
-			var iostokenparams = new System.Collections.Hashtable();
-			iostokenparams["push_popup_star"] = 1;
-			AppMaster.FTAjax.Get(null, iostokenparams, "push_popup", false, null, string.Empty);
+			var pushPopupParams = new System.Collections.Hashtable();
+			pushPopupParams["push_popup_star"] = 1;
+			AppMaster.FTAjax.Get(null, pushPopupParams, "push_popup", false, null, string.Empty);
 		}
 		
 		ToggleGO.GetComponent<Toggle>().isOn = (AppMaster.Config.receive_notifications == 1);
@@ -70,18 +70,18 @@ public class ComingSoonPopupBehaviour : MonoBehaviour {
 	
 	public void CheckboxPressed(bool isOn) {
 		
-		bool curry = AppMaster.Config.receive_notifications == 1;
+		bool currentlyOn = AppMaster.Config.receive_notifications == 1;
 		
-		if (isOn == curry) {
+		if (isOn == currentlyOn) {
 			return;
 		}
 		
 		int receive = isOn ? 1 : 0;
-		var iosparams = new System.Collections.Hashtable();
-		iosparams["receive_notifications"] = receive;
+		var notificationsParams = new System.Collections.Hashtable();
+		notificationsParams["receive_notifications"] = receive;
 		AppMaster.FTAjax.Get(delegate(SimpleJSON.JSONNode data) {
 			AppMaster.Config.receive_notifications = receive;
-		}, iosparams, "set_user_receive_notifications", false, null, string.Empty);
+		}, notificationsParams, "set_user_receive_notifications", false, null, string.Empty);
 	}
 	
 	public void CompleteInit(SimpleJSON.JSONNode data) {

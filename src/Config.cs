@@ -152,12 +152,12 @@ public class Config : MonoBehaviour {
 		GameObject.Find ("TalesListPaging").GetComponent<RectTransform> ().anchoredPosition = new Vector2 (390, -422);
 		
 		JSONNode tales_new = JSON.Parse("{}");
-		int count1 = 0;
+		int talesAdded = 0;
 		foreach(JSONNode tale in tales_data.Childs)
 		{
 			tales_new.Add(tale);
-			count1++;
-			if(count1 >= 24)
+			talesAdded++;
+			if(talesAdded >= 24)
 			{
 				break;
 			}
@@ -338,8 +338,8 @@ public class Config : MonoBehaviour {
 				}
 				platform_for_bundles = "android";
 				DisplayMetricsAndroid();
-				float a = Mathf.Sqrt (Mathf.Pow (((float)WidthPixels / DensityDPI), 2) + (Mathf.Pow (((float)HeightPixels / DensityDPI), 2)));
-				if(a > 5)
+				float diagonalInches = Mathf.Sqrt (Mathf.Pow (((float)WidthPixels / DensityDPI), 2) + (Mathf.Pow (((float)HeightPixels / DensityDPI), 2)));
+				if(diagonalInches > 5)
 					isTablet = true;
 			}
 			else if(Application.platform == RuntimePlatform.IPhonePlayer)
@@ -737,9 +737,9 @@ public class Config : MonoBehaviour {
 
 		Dictionary<string, int> bundlesToCheck = new Dictionary<string, int> ();
 		bundlesToCheck.Add (BundleUrl, AppMaster.Config.app_bundle_version);
-		AppMaster.FTBundle.CheckBundlesAreCached (bundlesToCheck, delegate(Dictionary<string, bool> obj) {
+		AppMaster.FTBundle.CheckBundlesAreCached (bundlesToCheck, delegate(Dictionary<string, bool> bundlesCached) {
 			AllAppBundlesAreCached = true;
-			foreach(bool IsCached in obj.Values)
+			foreach(bool IsCached in bundlesCached.Values)
 			{
 				if(!IsCached)
 				{
@@ -818,9 +818,9 @@ public class Config : MonoBehaviour {
 		protips = JSON.Parse((request.asset as TextAsset).text);
 
 		List<string> tmp_protips = new List<string> ();
-		foreach (JSONNode node1 in protips.Childs) {
-			foreach (JSONNode node2 in node1.Childs) {
-				tmp_protips.Add(node2.Value);
+		foreach (JSONNode taleProtips in protips.Childs) {
+			foreach (JSONNode protip in taleProtips.Childs) {
+				tmp_protips.Add(protip.Value);
 			}
 		}
 		RandomProtipText = tmp_protips [UnityEngine.Random.Range (0, tmp_protips.Count)];

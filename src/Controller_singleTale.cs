@@ -20,7 +20,7 @@ public class Controller_singleTale : MonoBehaviour {
 
 	public AudioClip titleSound;
     bool downloadInProgress;
-    bool downloadInProgress2;
+    bool titleDownloadInProgress;
     float totalProgress;
     WWW www;
     WWW www2;
@@ -47,7 +47,7 @@ public class Controller_singleTale : MonoBehaviour {
                 float addingValue = end_point - totalProgress;
                 AppMaster.Config.loader.addPercentToLoadingBar(addingValue);
                 totalProgress = end_point;
-                downloadInProgress2 = true;
+                titleDownloadInProgress = true;
             }}
         };
         // The assets are read in a coroutine because loading from the bundle is asynchronous.
@@ -58,7 +58,7 @@ public class Controller_singleTale : MonoBehaviour {
     }
 
     public void OnDownloadUpdate(float Progress){
-        if(downloadInProgress2){
+        if(titleDownloadInProgress){
             // Download progress fills the remaining 20% of the share. With a share of 50 and
             // progress 0.5, the end point is 5 + 40 = 45, and only the difference is added.
             float end_point = Progress * 0.2f * AppMaster.Config.TalesLoadedTotalPercent + 0.8f * AppMaster.Config.TalesLoadedTotalPercent;
@@ -71,7 +71,7 @@ public class Controller_singleTale : MonoBehaviour {
     IEnumerator LoadDataFromBundle(AssetBundle bundle){
         // Stops progress updates once the bundle is in hand, so late callbacks can't push the bar
         // further.
-        downloadInProgress2 = false;
+        titleDownloadInProgress = false;
 
         AssetBundleRequest request = bundle.LoadAssetAsync("tale_title_" + AppMaster.Config.single_tale_id, typeof(AudioClip));
         yield return request;
@@ -156,10 +156,10 @@ public class Controller_singleTale : MonoBehaviour {
 	        };
 	        AppMaster.Parrot.PlaySound("singleTaleAppLoaded", actions);
 	    }else{
-            List<Action> actions2 = new List<Action> {
+            List<Action> actions = new List<Action> {
                 () => { SingleTalePlay.GetComponent<Animator>().SetTrigger("PopIt");}
             };
-            AppMaster.Parrot.PlaySound("singleTaleAppLoadedNoGames", actions2);
+            AppMaster.Parrot.PlaySound("singleTaleAppLoadedNoGames", actions);
         }
     }
 	// Use this for initialization

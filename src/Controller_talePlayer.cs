@@ -306,14 +306,14 @@ public class Controller_talePlayer : MonoBehaviour
             }
         }
 
-        // The answer to the last report ends the tale, or dl does when offline.
+        // The answer to the last report ends the tale, or FinishTaleIfOffline does when offline.
         if (curTaleTime >= Duration) {
             state = "finished";
             Hashtable data = new Hashtable();
             data["id"] = AppMaster.Config.tale_to_play;
             data["progress"] = 100;
             AppMaster.FTAjax.Get(TaleFinished, data, "tale");
-            dl();
+            FinishTaleIfOffline();
         }
     }
 
@@ -434,9 +434,9 @@ public class Controller_talePlayer : MonoBehaviour
             LoadTaleSound(taleData["bundle_created"].AsInt);
         }
 
-        var data1 = new Hashtable();
-        data1["step"] = "tale_played";
-        AppMaster.FTAjax.Get(null, data1, "funnel");
+        var funnelData = new Hashtable();
+        funnelData["step"] = "tale_played";
+        AppMaster.FTAjax.Get(null, funnelData, "funnel");
     }
 
     public void PauseIfUnpaused()
@@ -870,9 +870,9 @@ public class Controller_talePlayer : MonoBehaviour
         // skipped.
         var safeZones = taleData["client_data"]["mobile"]["broken_assets"];
         if (safeZones != null) {
-            IEnumerator<JSONNode> enumerator2 = safeZones["safeZones"].GetEnumerator();
-            while (enumerator2.MoveNext()) {
-                JSONNode safeZone = enumerator2.Current;
+            IEnumerator<JSONNode> safeZonesEnumerator = safeZones["safeZones"].GetEnumerator();
+            while (safeZonesEnumerator.MoveNext()) {
+                JSONNode safeZone = safeZonesEnumerator.Current;
                 GameObject curSafeZoneGo = findTaleObject(safeZone["name"]);
                 if (curSafeZoneGo != null) {
                     float curX = (float)safeZone["x"].AsDouble;
@@ -913,21 +913,21 @@ public class Controller_talePlayer : MonoBehaviour
             }
 
             var _position = BottomBar.GetComponent<RectTransform>().anchoredPosition;
-            GOTransform value1 = new GOTransform(
+            GOTransform bottomBarMove = new GOTransform(
                 new Vector3(_position.x, _position.y), 
                 new Vector4(_position.x, 0, 0));
 
             var dict = new Dictionary<string, GOTransform>();
-            dict.Add("move", value1);
+            dict.Add("move", bottomBarMove);
             FTUtilites.ChangeGOPosition(BottomBar, dict, 0.5f);
 
             _position = BackButton.GetComponent<RectTransform>().anchoredPosition;
-            GOTransform value2 = new GOTransform(
+            GOTransform backButtonMove = new GOTransform(
                 new Vector3(_position.x, _position.y),
                 new Vector4(_position.x, -20, 0));
 
             dict = new Dictionary<string, GOTransform>();
-            dict.Add("move", value2);
+            dict.Add("move", backButtonMove);
             FTUtilites.ChangeGOPosition(BackButton, dict, 0.5f);
 
             // The first reveal always hides after 5 s whatever HideDelay is passed. Later calls
@@ -947,21 +947,21 @@ public class Controller_talePlayer : MonoBehaviour
             TaleControlsVisible = false;
 
             var _position = BottomBar.GetComponent<RectTransform>().anchoredPosition;
-            GOTransform value1 = new GOTransform(
+            GOTransform bottomBarMove = new GOTransform(
                 new Vector3(_position.x, _position.y),
                 new Vector4(_position.x, -240, 0));
 
             var dict = new Dictionary<string, GOTransform>();
-            dict.Add("move", value1);
+            dict.Add("move", bottomBarMove);
             FTUtilites.ChangeGOPosition(BottomBar, dict, 0.5f);
 
             _position = BackButton.GetComponent<RectTransform>().anchoredPosition;
-            GOTransform value2 = new GOTransform(
+            GOTransform backButtonMove = new GOTransform(
                 new Vector3(_position.x, _position.y),
                 new Vector4(_position.x, 220, 0));
 
             dict = new Dictionary<string, GOTransform>();
-            dict.Add("move", value2);
+            dict.Add("move", backButtonMove);
             FTUtilites.ChangeGOPosition(BackButton, dict, 0.5f);
 
             SwipeTooltip.GetComponent<PlayerTooltip>().Hide();
@@ -1192,7 +1192,7 @@ public class Controller_talePlayer : MonoBehaviour
         public AssetBundle bundle;
     }
 
-    private void dl()
+    private void FinishTaleIfOffline()
     {
         if (AppMaster.OfflineMode)
         {

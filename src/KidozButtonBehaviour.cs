@@ -20,13 +20,13 @@ public class KidozButtonBehaviour : MonoBehaviour
             IsInitted = true;
             AppMaster.talesLoaded++;
             if (AppMaster.talesLoaded <= AppMaster.Config.tales_per_page && AppMaster.Config.loader != null) {
-                int CounterOne = AppMaster.Config.preload_single_tale_page ? AppMaster.Config.active_page_tales_count : AppMaster.Config.tales_data.Count;
+                int TalesCountToPreload = AppMaster.Config.preload_single_tale_page ? AppMaster.Config.active_page_tales_count : AppMaster.Config.tales_data.Count;
                 // Each loaded item adds an equal share: with 4 items and a total of 80, this adds
                 // 20.
-                float newPercent = (1f / CounterOne) * AppMaster.Config.TalesLoadedTotalPercent;
+                float newPercent = (1f / TalesCountToPreload) * AppMaster.Config.TalesLoadedTotalPercent;
                 Debug.Log ("Kidoz Here ");
 
-                Debug.Log (CounterOne);
+                Debug.Log (TalesCountToPreload);
                 Debug.Log (AppMaster.Config.preload_single_tale_page);
                 Debug.Log (AppMaster.Config.active_page_tales_count);
                 Debug.Log (newPercent);

@@ -33,8 +33,8 @@ public class Lipsync : MonoBehaviour {
 
 	public void ButtonClicked (string name) {
 		string txt = TextField.GetComponent<InputField> ().text;
-		string Qet = "\"";
-		TextField.GetComponent<InputField> ().text = txt + (txt.Length > 0 ? "," : "") + Qet + name + Qet;
+		string Quote = "\"";
+		TextField.GetComponent<InputField> ().text = txt + (txt.Length > 0 ? "," : "") + Quote + name + Quote;
 	}
 
 	public void SayIt () {

@@ -24,19 +24,19 @@ public class MainMenu : MonoBehaviour {
             AppMaster.Config.MakeTheTaleList2by2();
         }
         AppMaster.TaleButtonLoading = false;
-        int cnt2 = AppMaster.Config.tales_pages_count;
+        int pagesCount = AppMaster.Config.tales_pages_count;
 
         GameObject talesBulletList = GameObject.FindGameObjectWithTag("TalesListPaging");
         // Each bullet and each gap is 40 wide: 3 pages give 5 × 40 = 200.
-        float newCalculatedWidth = ((cnt2*2)-1) * 40; 
+        float newCalculatedWidth = ((pagesCount*2)-1) * 40; 
         talesBulletList.GetComponent<RectTransform>().sizeDelta = new Vector2(newCalculatedWidth , 40);
         foreach (Transform child in talesBulletList.transform) {
             Destroy(child.gameObject);
         }
 
         GameObject talesContainer = GameObject.FindGameObjectWithTag("TalesList");
-        float newCalculatedWidth2 = AppMaster.Config.tales_page_width*cnt2;
-        talesContainer.GetComponent<RectTransform>().sizeDelta = new Vector2(newCalculatedWidth2 ,AppMaster.Config.tales_page_width);
+        float talesContainerWidth = AppMaster.Config.tales_page_width*pagesCount;
+        talesContainer.GetComponent<RectTransform>().sizeDelta = new Vector2(talesContainerWidth ,AppMaster.Config.tales_page_width);
 		foreach (Transform child in talesContainer.transform) {
             Destroy(child.gameObject);
         }
@@ -44,10 +44,10 @@ public class MainMenu : MonoBehaviour {
        
 	
         AppMaster.talesLoaded = 0;
-        for (int pg = 0; pg < cnt2; pg++) {
-            GameObject go1 = Instantiate(AppMaster.TalesPg, Vector3.zero, Quaternion.identity) as GameObject;
-            go1.transform.SetParent(talesContainer.transform);
-            go1.transform.localScale = new Vector3(1, 1, 1);
+        for (int pg = 0; pg < pagesCount; pg++) {
+            GameObject talesPage = Instantiate(AppMaster.TalesPg, Vector3.zero, Quaternion.identity) as GameObject;
+            talesPage.transform.SetParent(talesContainer.transform);
+            talesPage.transform.localScale = new Vector3(1, 1, 1);
 
             int taleIndex = 0;
             int fromId = 0;
@@ -73,11 +73,11 @@ public class MainMenu : MonoBehaviour {
 
                     displayPostion++;
 
-                    GameObject go2 = Instantiate(AppMaster.TaleBtn, Vector3.zero, Quaternion.identity) as GameObject;
+                    GameObject taleButton = Instantiate(AppMaster.TaleBtn, Vector3.zero, Quaternion.identity) as GameObject;
 
-                    go2.GetComponent<TaleButtonBehaviour>().bundleVersion = row["bundle_created"].AsInt;
-                    go2.GetComponent<TaleButtonBehaviour>().taleId = row["id"].AsInt;
-			        go2.GetComponent<TaleButtonBehaviour>().taleName = (string) row["title"];
+                    taleButton.GetComponent<TaleButtonBehaviour>().bundleVersion = row["bundle_created"].AsInt;
+                    taleButton.GetComponent<TaleButtonBehaviour>().taleId = row["id"].AsInt;
+			        taleButton.GetComponent<TaleButtonBehaviour>().taleName = (string) row["title"];
 
                     bool isFirstPageTale = false;
                     if (pg == 0) {
@@ -89,23 +89,23 @@ public class MainMenu : MonoBehaviour {
                         }
                         isFirstPageTale = firstPageMandatoryTales.Contains(displayPostion);
                     }
-                    go2.GetComponent<TaleButtonBehaviour>().IsFirstPageTale = isFirstPageTale;
+                    taleButton.GetComponent<TaleButtonBehaviour>().IsFirstPageTale = isFirstPageTale;
                   
 
 
-                    go2.transform.SetParent(go1.transform);
-                    go2.transform.localScale = new Vector3(1, 1, 1);
+                    taleButton.transform.SetParent(talesPage.transform);
+                    taleButton.transform.localScale = new Vector3(1, 1, 1);
 
                     AppMaster.continue_loading_tales = true;
 
                     // Only the active page's buttons start loading, or all of them when
                     // LoadAllTaleButtons is set. The rest stay inactive.
                     if (pg == AppMaster.Config.taleListPage-1) {
-                        go2.GetComponent<TaleButtonBehaviour>().PrepareToLoadStuff();
+                        taleButton.GetComponent<TaleButtonBehaviour>().PrepareToLoadStuff();
                     } else if (AppMaster.Config.LoadAllTaleButtons) {
-                        go2.GetComponent<TaleButtonBehaviour>().PrepareToLoadStuff();
+                        taleButton.GetComponent<TaleButtonBehaviour>().PrepareToLoadStuff();
                     } else {
-                        go2.SetActive(false);
+                        taleButton.SetActive(false);
                     }
                 }
                 else if (toId < taleIndex) {
@@ -115,23 +115,23 @@ public class MainMenu : MonoBehaviour {
             }
 
             if (pg == AppMaster.Config.taleListPage - 1 && AppMaster.Config.KidozActive) {
-                GameObject go3 = Instantiate(AppMaster.TaleBtnKidoz, Vector3.zero, Quaternion.identity) as GameObject;
+                GameObject kidozButton = Instantiate(AppMaster.TaleBtnKidoz, Vector3.zero, Quaternion.identity) as GameObject;
 
-                go3.transform.SetParent(go1.transform);
-                go3.transform.localScale = new Vector3(1, 1, 1);
+                kidozButton.transform.SetParent(talesPage.transform);
+                kidozButton.transform.localScale = new Vector3(1, 1, 1);
 
                 if (GameObject.FindGameObjectWithTag("ScriptController") != null &&
                     GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_mainMenu>() != null) {
-                    GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_mainMenu>().KidozButtonRel = go3;
+                    GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_mainMenu>().KidozButtonRel = kidozButton;
                 }
             }
 
-            GameObject go4 = Instantiate(AppMaster.TalesBlt, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject pageBullet = Instantiate(AppMaster.TalesBlt, Vector3.zero, Quaternion.identity) as GameObject;
 
-            go4.transform.SetParent(talesBulletList.transform);
-            go4.transform.localScale = new Vector3(1, 1, 1);
+            pageBullet.transform.SetParent(talesBulletList.transform);
+            pageBullet.transform.localScale = new Vector3(1, 1, 1);
 
-            TalePageBulletControls TPBC = go4.GetComponent<TalePageBulletControls>();
+            TalePageBulletControls TPBC = pageBullet.GetComponent<TalePageBulletControls>();
             TPBC.pageId = pg; 
             TPBC.isActive = (AppMaster.Config.taleListPage - 1 == pg);
 
@@ -140,7 +140,7 @@ public class MainMenu : MonoBehaviour {
         // Centres the strip on its first page, then shifts it one page width per page before the
         // active one. With 3 pages of width 1000, the first page sits at 1000 and active page 2 at
         // 0.
-        float TLSX = newCalculatedWidth2/2 - AppMaster.Config.tales_page_width/2;
+        float TLSX = talesContainerWidth/2 - AppMaster.Config.tales_page_width/2;
         float toMoveBy = TLSX - ((AppMaster.Config.taleListPage - 1) * AppMaster.Config.tales_page_width);
 
 		talesContainer.transform.localPosition = new Vector3(toMoveBy, talesContainer.transform.localPosition.y, talesContainer.transform.localPosition.z);

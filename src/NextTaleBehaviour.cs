@@ -6,7 +6,7 @@ using UnityEngine;
 public class NextTaleBehaviour : MonoBehaviour
 {
 
-    UnityEngine.UI.Image thumbImageGO;
+    UnityEngine.UI.Image thumbImage;
 
 	public int nextTaleId;
 
@@ -23,13 +23,13 @@ public class NextTaleBehaviour : MonoBehaviour
     {
         foreach (UnityEngine.UI.Image root in gameObject.GetComponentsInChildren<UnityEngine.UI.Image>()) {
             if (root.name == "TaleThumb") {
-                thumbImageGO = root;
+                thumbImage = root;
             }
         }
 
         // Hidden until a thumbnail sprite is set. This throws if no child Image is named
         // "TaleThumb".
-        thumbImageGO.enabled = false;
+        thumbImage.enabled = false;
 
 		// Each call fills the other image, so both images hold a sprite from the start.
 		Image1Shown ();
@@ -48,8 +48,8 @@ public class NextTaleBehaviour : MonoBehaviour
     public void SetThumbImage(Sprite newSprite) {
         foreach (UnityEngine.UI.Image root in gameObject.GetComponentsInChildren<UnityEngine.UI.Image>()) {
             if (root.name == "TaleThumb") {
-                thumbImageGO.sprite = newSprite;
-                thumbImageGO.enabled = true;
+                thumbImage.sprite = newSprite;
+                thumbImage.enabled = true;
             }
         }
     }
@@ -136,22 +136,22 @@ public class NextTaleBehaviour : MonoBehaviour
 		int lastInPage = firstInPage+AppMaster.Config.tales_per_page;
 		int i = 0;
 
-		System.Collections.Generic.List<string> otboomorSe = new System.Collections.Generic.List<string>();
+		System.Collections.Generic.List<string> candidates = new System.Collections.Generic.List<string>();
 
 		foreach(SimpleJSON.JSONNode tale in AppMaster.Config.tales_data.Childs){
 			if (i >= firstInPage && i < lastInPage) {
 				if (AppMaster.Config.talesThumbs.ContainsKey(tale["id"].Value))
-					otboomorSe.Add(tale["id"].Value);
+					candidates.Add(tale["id"].Value);
 			}
 			i += 1;
 		}
 
-		if (otboomorSe.Count > 0){
-			string res = otboomorSe[Random.Range(0, otboomorSe.Count)];
+		if (candidates.Count > 0){
+			string res = candidates[Random.Range(0, candidates.Count)];
 			// With only one candidate, a repeat is allowed; otherwise the loop could never end.
-			if (otboomorSe.Count > 1){
+			if (candidates.Count > 1){
 				while (res == LastUsedTVImage){
-					res = otboomorSe[Random.Range(0, otboomorSe.Count)];
+					res = candidates[Random.Range(0, candidates.Count)];
 				}
 			}
 			LastUsedTVImage = res;

@@ -19,9 +19,9 @@ public class Notifications : MonoBehaviour {
 			gameObject.GetComponent<RectTransform>().localScale = AppMaster.Config.RatingNotifPopupPhoneScale;
 		}
 		
-		var iostokenparams = new System.Collections.Hashtable();
-		iostokenparams["push_popup"] = 1;
-		AppMaster.FTAjax.Get(null, iostokenparams, "push_popup", false, null, string.Empty);
+		var pushPopupParams = new System.Collections.Hashtable();
+		pushPopupParams["push_popup"] = 1;
+		AppMaster.FTAjax.Get(null, pushPopupParams, "push_popup", false, null, string.Empty);
 		
 		FTUtilites.LogAnalyticsEvent("NotificationsPopup");
 		
@@ -35,17 +35,17 @@ public class Notifications : MonoBehaviour {
 	}
 	
 	public void ClickYes() {
-		var iostokenparams = new System.Collections.Hashtable();
-		iostokenparams["push_popup_yes"] = 1;
-		AppMaster.FTAjax.Get(null, iostokenparams, "push_popup", false, null, string.Empty);
+		var pushPopupParams = new System.Collections.Hashtable();
+		pushPopupParams["push_popup_yes"] = 1;
+		AppMaster.FTAjax.Get(null, pushPopupParams, "push_popup", false, null, string.Empty);
 
-		var iosparams = new System.Collections.Hashtable();
-		iosparams["receive_notifications"] = 1;
+		var notificationsParams = new System.Collections.Hashtable();
+		notificationsParams["receive_notifications"] = 1;
 		AppMaster.FTAjax.Get(delegate(SimpleJSON.JSONNode data) {
 			// Config is updated only in the success callback, so it changes only once the server
 			// call returns.
 			AppMaster.Config.receive_notifications = 1;
-		}, iosparams, "set_user_receive_notifications", false, null, string.Empty);
+		}, notificationsParams, "set_user_receive_notifications", false, null, string.Empty);
 		
 		FTUtilites.LogAnalyticsEvent("NotificationsPopupYes");
 
@@ -56,15 +56,15 @@ public class Notifications : MonoBehaviour {
 	}
 	
 	public void ClickNo() {
-		var iostokenparams = new System.Collections.Hashtable();
-		iostokenparams["push_popup_no"] = 1;
-		AppMaster.FTAjax.Get(null, iostokenparams, "push_popup", false, null, string.Empty);
+		var pushPopupParams = new System.Collections.Hashtable();
+		pushPopupParams["push_popup_no"] = 1;
+		AppMaster.FTAjax.Get(null, pushPopupParams, "push_popup", false, null, string.Empty);
 
-		var iosparams = new System.Collections.Hashtable();
-		iosparams["receive_notifications"] = 0;
+		var notificationsParams = new System.Collections.Hashtable();
+		notificationsParams["receive_notifications"] = 0;
 		AppMaster.FTAjax.Get(delegate(SimpleJSON.JSONNode data) {
 			AppMaster.Config.receive_notifications = 0;
-		}, iosparams, "set_user_receive_notifications", false, null, string.Empty);
+		}, notificationsParams, "set_user_receive_notifications", false, null, string.Empty);
 		
 		FTUtilites.LogAnalyticsEvent("NotificationsPopupNo");
 		

@@ -233,9 +233,9 @@ public class Parrot : MonoBehaviour {
 		}
 
 		int frames = 0;
-		var trazbang = new List<String> ();
-		var speedz = new List<float> ();
-		var totalspeedA = 0f;
+		var animationNames = new List<String> ();
+		var animationSpeeds = new List<float> ();
+		var totalSpeed = 0f;
 		foreach (JSONNode node in line.Childs) {
 			string animationName = node.Value.ToString ();
 			float animationSpeed = 1f;
@@ -247,9 +247,9 @@ public class Parrot : MonoBehaviour {
 				animationName = animationName.Substring (0, pos);
 			}
 			animationName = animationName.Trim ();
-			speedz.Add (animationSpeed);
-			totalspeedA += animationSpeed;
-			trazbang.Add (animationName);
+			animationSpeeds.Add (animationSpeed);
+			totalSpeed += animationSpeed;
+			animationNames.Add (animationName);
 			frames += soundsLengths[animationName];
 		}
 
@@ -260,17 +260,17 @@ public class Parrot : MonoBehaviour {
 		currentSpeed.Clear ();
 		if ( duration > 0 ) {
 			// line.Count over the speed sum; a sequence whose speeds sum to 0 divides by zero.
-			var avg_speed = line.Count / totalspeedA;
+			var avg_speed = line.Count / totalSpeed;
 			var original_seconds = (float)frames / (float)this.fps;
 			normal_speed = original_seconds / duration;
-			foreach (float animationSpeedA in speedz) {
-				float sped = avg_speed * animationSpeedA;
-				float nad = normal_speed / sped;
-				currentSpeed.Add (nad);
+			foreach (float animationSpeed in animationSpeeds) {
+				float relativeSpeed = avg_speed * animationSpeed;
+				float animatorSpeed = normal_speed / relativeSpeed;
+				currentSpeed.Add (animatorSpeed);
 			}
 		}
 
-		currentLine = trazbang;
+		currentLine = animationNames;
 
 		AppMaster.ParrotCurrentAnimatorController = String.Empty;
 	}

@@ -67,14 +67,14 @@ public class ParrotAnimationBehaviour : MonoBehaviour {
 		AppMaster.Parrot.PlaySound ("parrot_running", null, 0f, null, 0, true);
 	}
 	public void ClickMe () {
-		bool hippiebin = true;
+		bool clickAllowed = true;
 		if ( AppMaster.CurrentLevel == "characterHouse" ) {
 			// Taps are ignored while the character house is using the parrot to explain.
 			if ( GameObject.FindGameObjectWithTag("ScriptController").GetComponent<Controller_characterHouse>().ParrotIsExplainingStuff ) {
-				hippiebin = false;
+				clickAllowed = false;
 			}
 		}
-		if ( hippiebin ) {
+		if ( clickAllowed ) {
 			AppMaster.Parrot.ClickParrot ();
 		}
 	}

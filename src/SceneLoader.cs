@@ -83,7 +83,7 @@ public class SceneLoader : MonoBehaviour
             // WidthAnimationTime.
             if (CurrentPos.x < newPos.x && TimeSinceLastWidthCheck > .25f)
             {
-                string animationStyling = string.Empty;
+                string endCallbackName = string.Empty;
 
                 if (this.ShouldOpenWhenAt100Perc == true)
                 {
@@ -107,7 +107,7 @@ public class SceneLoader : MonoBehaviour
                                             goParam,
                                             this.WidthAnimationTime,
                                             true,
-                                            animationStyling);
+                                            endCallbackName);
 
                 // Stops further tweens once full; the reset below lets the bar move again if the
                 // percentage drops under 99.9.
@@ -169,11 +169,11 @@ public class SceneLoader : MonoBehaviour
         GameObject SceneController = GameObject.FindGameObjectWithTag("ScriptController");
         // The scene controller is found by type name, e.g. level "mainMenu" looks up
         // Controller_mainMenu.
-        string FunctionName = "Controller_" + AppMaster.LevelToLoad;
+        string ControllerTypeName = "Controller_" + AppMaster.LevelToLoad;
         Component ActiveMonoBehaviourInScene = null;
         if (SceneController != null)
         {
-            ActiveMonoBehaviourInScene = SceneController.GetComponent(FunctionName);
+            ActiveMonoBehaviourInScene = SceneController.GetComponent(ControllerTypeName);
         }
         if (AppMaster.LevelToLoad != "talePlayer" && AppMaster.Config.is_single_tale == false)
         {
@@ -249,11 +249,11 @@ public class SceneLoader : MonoBehaviour
             }
 
             GameObject SceneController = GameObject.FindGameObjectWithTag("ScriptController");
-            string FunctionName = "Controller_" + AppMaster.LevelToLoad;
+            string ControllerTypeName = "Controller_" + AppMaster.LevelToLoad;
             Component ActiveMonoBehaviourInScene = null;
             if (SceneController != null)
             {
-                ActiveMonoBehaviourInScene = SceneController.GetComponent(FunctionName);
+                ActiveMonoBehaviourInScene = SceneController.GetComponent(ControllerTypeName);
             }
 
             if (ActiveMonoBehaviourInScene != null)

@@ -18,8 +18,8 @@ namespace EvneFen.Unity.Plugin{
 			return email;
 		}
 	
-		public void setEmail(string name) {
-			email = name;
+		public void setEmail(string email) {
+			this.email = email;
 		}
 
 		public void setType(string type) {
