@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Play;
 
-/// <summary>Jobs 5 and 6: the character house (next-tale data, items, treasure map, big TV) and the mini games.</summary>
+/// <summary>The character house (next-tale data, items, treasure map, big TV) and the mini games.</summary>
 public class CharacterHouseTests
 {
 	/// <summary>Starts on the main menu (the single tale was played), init answering these owned items.</summary>
