@@ -193,6 +193,15 @@ public class ParentsTests
 	[Fact]
 	public void TheLipsyncToolComposesASequenceSaysItStoresTheInstanceAndSavesOrCopiesIt()
 	{
+		using (Host host = new Host(NewPrefs()) { WebPage = "player.html?lipsync=1" })
+		{
+			host.Start(15);
+			Assert.Equal(1, host.Asked("action=init"));
+			host.Command("type SoundId tapTale");
+			host.Command("type SoundNumber 1");
+			host.Command("tap SayIt");
+			Assert.Equal("tapTale_1", Said);
+		}
 		using (Host host = new Host(MenuPrefs()) { WebPage = "player.html?lipsync=1" })
 		{
 			host.Start(15);

@@ -104,6 +104,9 @@ public static partial class Scenes
 		}
 		Layout.Wire(controller.SingleTalePlay, controller, "PlayTheTale");
 		Layout.Make("MainMenuBgr", canvas).AddComponent<SpriteRenderer>();
+		// Config.Init moves these aside in lipsync mode in whichever scene comes first.
+		Layout.Make("TaleListMask", canvas);
+		Layout.Make("ParentsButton", canvas);
 		Parrot(canvas);
 	}
 }
